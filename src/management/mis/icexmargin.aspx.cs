@@ -1,0 +1,134 @@
+using System;
+using System.Configuration;
+using System.Data;
+using System.Web;
+using System.Web.Security;
+using System.Web.UI;
+using System.Web.UI.HtmlControls;
+using System.Web.UI.WebControls;
+using System.Web.UI.WebControls.WebParts;
+using System.IO;
+using BusinessLogicLayer;
+using Microsoft.SqlServer.Server;
+using System.Data.SqlClient;
+using DataAccessLayer;
+using System.Configuration;
+
+public partial class management_icexmargin : System.Web.UI.Page
+{
+    FileInfo FIICXCSV;
+    string TableName, t1;
+    FileInfo securitytxt;
+    string[] lineSplit;
+    string BenAccountNumber;
+    string dpId;
+    string date;
+    string isin;
+    string settlementId;
+    public string[] InputName = new string[20];
+    public string[] InputType = new string[20];
+    public string[] InputValue = new string[20];
+    public string[] InputName1 = new string[20];
+    public string[] InputType1 = new string[20];
+    public string[] InputValue1 = new string[20];
+    DataTable dt1 = new DataTable();
+    public static string path, path1, FileName, s, pathHolding, pathRemat, time, cannotParse;
+    protected void Page_Load(object sender, EventArgs e)
+    {
+
+        ScriptManager.RegisterStartupScript(Page, GetType(), "JSct", "height();", true);
+    }
+    protected void BtnSave_Click(object sender, EventArgs e)
+    {
+        try
+        {
+
+            if (ICEXMarginSelectFile.FileContent.Length == 0)
+            {
+
+                Page.ClientScript.RegisterStartupScript(this.GetType(), "PageScript", "<script language='javascript'>alert('Selected File Cannot Be Blank!');</script>");
+            }
+            else
+            {
+                path = "";
+                path1 = "";
+                FileName = "";
+                s = "";
+                time = "";
+                cannotParse = "";
+               
+
+
+                TransctionDescription TransDesc = new TransctionDescription();
+                string FullPathDESCRIPTOR = Path.GetFullPath(ICEXMarginSelectFile.PostedFile.FileName);
+                FileName = Path.GetFileName(ICEXMarginSelectFile.PostedFile.FileName);
+
+                string FilePath = Server.MapPath(ConfigurationManager.AppSettings["SaveCSV"].ToString() + FileName);
+                ICEXMarginSelectFile.PostedFile.SaveAs(FilePath);
+
+                FileInfo FIDESCRIPTOR = new FileInfo(FilePath);
+
+                path = System.IO.Path.Combine(ConfigurationManager.AppSettings["SaveCSVsql"], FileName);
+
+                FIICXCSV = new FileInfo(FilePath);
+                File.Copy(FilePath, path, true);
+
+                #region SP_INSUP_ICEXMARGIN
+
+
+                ClearArray();
+                DBEngine oDBEngine1 = new DBEngine(System.Configuration.ConfigurationSettings.AppSettings["DBConnectionDefault"]);
+
+
+                InputName[0] = "Module";
+                InputName[1] = "FilePath";
+                InputName[3] = "CompanyID";
+                InputName[2] = "SegmentID";
+                InputName[4] = "ModifyUser";
+
+                InputType[0] = "V";
+                InputType[1] = "V";
+                InputType[3] = "V";
+                InputType[2] = "I";
+                InputType[4] = "I";
+
+                InputValue[0] = "InsertICEXMARGIN";
+                InputValue[1] = path.ToString().Trim();
+                InputValue[3] = System.Web.HttpContext.Current.Session["LastCompany"].ToString().Trim();
+                InputValue[2] = System.Web.HttpContext.Current.Session["usersegid"].ToString();
+                InputValue[4] = Session["userid"].ToString();
+                int size = SQLProcedures.SelectProcedureArr("SP_INSUP_ICEXMARGIN", InputName, InputType, InputValue);
+
+
+
+
+                #endregion SP_INSUP_ICEXMARGIN
+
+                Page.ClientScript.RegisterStartupScript(this.GetType(), "PageScript", "<script language='javascript'>alert('Import Successfully!');</script>");
+                if (File.Exists(FilePath))
+                {
+
+                    File.Delete(FilePath);
+                }
+                if (File.Exists(path))
+                {
+
+                    File.Delete(path);
+                }
+            }
+
+        }
+        catch (Exception ex)
+        {
+
+        }
+
+    }
+    public void ClearArray()
+    {
+        Array.Clear(InputName, 0, InputName.Length - 1);
+        Array.Clear(InputType, 0, InputType.Length - 1);
+        Array.Clear(InputValue, 0, InputValue.Length - 1);
+
+    }
+}
