@@ -77,7 +77,7 @@ public partial class management_frm_IACXClosingRates : System.Web.UI.Page
                     { 
                         string date = oDBEngine.GetDate().ToString("yyyyMMddHHmmss");
                         string filepath = "../ExportFiles/ServerDebugging/Import_EDF_Trades" + date + ".txt";
-                        oGenericMethod.WriteFile(oGenericStoreProcedure.PrepareExecuteSpContent(InputParameter, "Import_EDF_Trades"), filepath, false);
+                        oGenericMethod.WriteFile(oGenericStoreProcedure.PrepareExecuteSpContent(InputParameter, "Import_IACXClosingRates"), filepath, false);
                     }
                     if (dsSelect.Tables.Count > 0)
                     {

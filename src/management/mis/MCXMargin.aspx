@@ -1,0 +1,16 @@
+<%@ Page Language="C#" AutoEventWireup="true" CodeFile="MCXMargin.aspx.cs" Inherits="management_MCXMargin" %>
+<!DOCTYPE html>
+<html>
+<head runat="server">
+    <title>MCX Margin Import</title>
+    <script type="text/javascript" src="../../js/common.js"></script>
+</head>
+<body>
+    <form id="form1" runat="server" enctype="multipart/form-data">
+        <asp:ScriptManager ID="ScriptManager1" runat="server" />
+        <h3>MCX Margin Import</h3>
+        Margin File (CSV): <asp:FileUpload ID="MCXMarginSelectFile" runat="server" />
+        <asp:Button ID="BtnSave" runat="server" Text="Import" OnClick="BtnSave_Click" />
+    </form>
+</body>
+</html>
