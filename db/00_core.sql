@@ -1,6 +1,6 @@
 -- The back office's core tables: users and their rights, company, exchanges and segments, financial year,
 -- menu, contacts, branches, settings and the product master, with the seeded sign-in (admin / admin).
-create table tbl_master_company (cmp_id serial primary key, cmp_internalid varchar(10), cmp_name varchar(100), cmp_currencyid int default 1);
+create table tbl_master_company (cmp_id serial primary key, cmp_internalid varchar(10), cmp_name varchar(100), cmp_currencyid int default 1, cmp_expirydate timestamp);
 create table tbl_master_exchange (exh_id serial primary key, exh_cntid varchar(10), exh_shortname varchar(20));
 create table tbl_master_segment (seg_id int primary key, seg_name varchar(30));
 create table tbl_master_companyexchange (exch_internalid serial primary key, exch_compid varchar(10), exch_exchid varchar(10),
@@ -26,7 +26,7 @@ create function getglobalsettingsnarration(arg text) returns text language sql a
   where globalsettings_segmentid = split_part(arg, '~', 1) and globalsettings_name = split_part(arg, '~', 2) limit 1 $$;
 create function getglobalsettingsvalue(arg text) returns int language sql as $$ select coalesce(getglobalsettingsnarration(arg), '0')::int $$;
 
-insert into tbl_master_company (cmp_internalid, cmp_name) values ('COR0000001', 'Demo Broking Ltd');
+insert into tbl_master_company (cmp_internalid, cmp_name, cmp_expirydate) values ('COR0000001', 'Demo Broking Ltd', '2027-03-31');
 insert into tbl_master_exchange (exh_cntid, exh_shortname) values ('EXN0000002', 'NSE'), ('EXB0000001', 'BSE'), ('EXM0000001', 'MCX'), ('EXI0000001', 'ICEX'), ('EXN0000004', 'NCDEX');
 insert into tbl_master_segment values (1, 'NSE-CM'), (5, 'BSE-FO'), (7, 'MCX-COMM'), (9, 'NCDEX-COMM'), (17, 'ICEX-COMM'), (61, 'NSDL'), (62, 'CDSL');
 insert into tbl_master_companyexchange (exch_compid, exch_exchid, exch_segmentid, exch_membershiptype, exch_tmcode) values

@@ -29,7 +29,7 @@ public partial class Login : Page
         }
         DataRow u = user.Rows[0];
         string userid = u["user_id"].ToString(), segment = ddlSegment.SelectedValue;
-        DataRow cmp = oDBEngine.GetDataTable("tbl_master_company", "top 1 cmp_internalid,cmp_currencyid", null, "cmp_id").Rows[0];
+        DataRow cmp = oDBEngine.GetDataTable("tbl_master_company", "top 1 cmp_internalid,cmp_currencyid,cmp_expirydate", null, "cmp_id").Rows[0];
         string company = cmp["cmp_internalid"].ToString();
         DataRow fy = oDBEngine.GetDataTable("tbl_master_finyear", "finyear_code,finyear_startdate,finyear_enddate",
             "getdate() between finyear_startdate and finyear_enddate").Rows[0];
@@ -44,6 +44,7 @@ public partial class Login : Page
         Session["FinYearStart"] = Convert.ToDateTime(fy["finyear_startdate"]).ToShortDateString();
         Session["FinYearEnd"] = Convert.ToDateTime(fy["finyear_enddate"]).ToShortDateString();
         Session["ActiveCurrency"] = cmp["cmp_currencyid"].ToString();
+        Session["ExpireDate"] = cmp["cmp_expirydate"];
         Session["EntryProfileType"] = u["user_entryprofiletype"].ToString();
         string branches = "";
         foreach (DataRow b in oDBEngine.GetDataTable("tbl_master_branch", "branch_id", "branch_id=" + u["user_branchid"] + " or branch_parentid=" + u["user_branchid"]).Rows)

@@ -196,6 +196,8 @@ public partial class management_Tradesiframe : System.Web.UI.Page
             importstatus.Text += "Some ProductIds Are Missing.<br>";
             importstatus.Text += "Please import the Latest BSE-FO ContractMaster File <br>";
             importstatus.Text += "before running trade-processing routine<br>";
+            lblYesNo.Text = "Add the missing contracts from the trades now?";
+            trYesNo.Style["display"] = "";
         }
 
         #region UnIdentified Customers
