@@ -48,6 +48,7 @@ public partial class management_frm_Attendance_EmployeeWise_fromMyPage : System.
         if (System.Web.HttpContext.Current.Session["userid"] == null)
         {
             Page.ClientScript.RegisterStartupScript(this.GetType(), "SighOff", "<script>SignOff();</script>");
+            return;
         }
         
         if (!IsPostBack)
@@ -204,7 +205,7 @@ public partial class management_frm_Attendance_EmployeeWise_fromMyPage : System.
         sda.Fill(DT_Holiday);
 
         query = "";
-        for (DateTime x = DateTime.Parse(cmbFromdate.Value.ToString()); x < DateTime.Parse(cmbDate.Value.ToString()); x = x.AddDays(1))
+        for (DateTime x = DateTime.Parse(cmbFromdate.Value.ToString()); x <= DateTime.Parse(cmbDate.Value.ToString()); x = x.AddDays(1))
         {
             if (query == "")
             {
@@ -219,7 +220,7 @@ public partial class management_frm_Attendance_EmployeeWise_fromMyPage : System.
         sda.Fill(DT_LeaveApplication);
 
         query = "";
-        for (DateTime x = DateTime.Parse(cmbFromdate.Value.ToString()); x < DateTime.Parse(cmbDate.Value.ToString()); x = x.AddDays(1))
+        for (DateTime x = DateTime.Parse(cmbFromdate.Value.ToString()); x <= DateTime.Parse(cmbDate.Value.ToString()); x = x.AddDays(1))
         {
             if (query == "")
             {
@@ -234,7 +235,7 @@ public partial class management_frm_Attendance_EmployeeWise_fromMyPage : System.
         sda.Fill(DT_LeaveApplication_DayBefore);
 
         query = "";
-        for (DateTime x = DateTime.Parse(cmbFromdate.Value.ToString()); x < DateTime.Parse(cmbDate.Value.ToString()); x = x.AddDays(1))
+        for (DateTime x = DateTime.Parse(cmbFromdate.Value.ToString()); x <= DateTime.Parse(cmbDate.Value.ToString()); x = x.AddDays(1))
         {
             if (query == "")
             {
@@ -249,7 +250,7 @@ public partial class management_frm_Attendance_EmployeeWise_fromMyPage : System.
         sda.Fill(DT_LeaveApplication_DayAfter);
 
         query = "";
-        for (DateTime x = DateTime.Parse(cmbFromdate.Value.ToString()); x < DateTime.Parse(cmbDate.Value.ToString()); x = x.AddDays(1))
+        for (DateTime x = DateTime.Parse(cmbFromdate.Value.ToString()); x <= DateTime.Parse(cmbDate.Value.ToString()); x = x.AddDays(1))
         {
             if (query == "")
             {
