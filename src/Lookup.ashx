@@ -50,6 +50,21 @@ public class Lookup : IHttpHandler, IRequiresSessionState
             case "MarginDpAccount": // the company's margin pledge DP accounts of the segment: id "account id~DP id~client id~CM BP id"
                 sql = "select top 10 cast(dpaccounts_id as varchar(10))+'~'+dpaccounts_dpid+'~'+dpaccounts_clientid+'~'+isnull(dpaccounts_cmbpid,'') as id, dpaccounts_shortname+' ['+dpaccounts_dpid+dpaccounts_clientid+']' as text from master_dpaccounts where dpaccounts_accounttype='[MRGINP]' and dpaccounts_companyid='" + s["LastCompany"] + "' and dpaccounts_exchangesegmentid=" + Convert.ToInt32(s["ExchangeSegmentID"]) + " and dpaccounts_shortname like '" + q + "%'";
                 break;
+            case "MainAccount": // inter-account transfer: main accounts, id "reference id~account code~sub-ledger type"
+                sql = "select top 10 cast(mainaccount_referenceid as varchar(10))+'~'+mainaccount_accountcode+'~'+mainaccount_subledgertype as id, mainaccount_name+' ['+mainaccount_accountcode+']' as text from master_mainaccount where mainaccount_name like '" + q + "%' or mainaccount_accountcode like '" + q + "%'";
+                break;
+            case "SubAccount": // sub-accounts of the main account code p: id "code~main account code~reference id~name"
+                sql = "select top 10 subaccount_code+'~'+subaccount_mainacreferenceid+'~'+cast(subaccount_referenceid as varchar(10))+'~'+subaccount_name as id, subaccount_name+' ['+subaccount_code+']' as text from master_subaccount where subaccount_mainacreferenceid='" + p + "' and (subaccount_name like '" + q + "%' or subaccount_code like '" + q + "%')";
+                break;
+            case "PledgeScrip": // pledge release: scrips held in margin pledge accounts, id the product id
+                sql = "select top 10 products_id as id, products_name+' ['+ph_isin+']' as text from master_products join trans_pledgeholding on ph_productid=products_id where products_name like '" + q + "%' or ph_isin like '" + q + "%' group by products_id, products_name, ph_isin";
+                break;
+            case "Branch": // branches of the user's branch hierarchy
+                sql = "select top 10 branch_id as id, branch_description+' ['+branch_code+']' as text from tbl_master_branch where branch_id in (" + Convert.ToString(s["userbranchHierarchy"]).Replace("'", "''") + ") and (branch_description like '" + q + "%' or branch_code like '" + q + "%')";
+                break;
+            case "Group": // client groups of the group type p
+                sql = "select top 10 gpm_id as id, gpm_description as text from tbl_master_groupmaster where gpm_type='" + p + "' and gpm_description like '" + q + "%'";
+                break;
             default:
                 return;
         }

@@ -81,7 +81,7 @@ public class Web
             if (chosen != null && Attr(m.Groups[1].Value, "name") != "") form[Attr(m.Groups[1].Value, "name")] = Attr(chosen.Value, "value");
         }
         foreach (Match m in Regex.Matches(html, "<textarea\\b([^>]*)>(.*?)</textarea>", RegexOptions.Singleline | RegexOptions.IgnoreCase))
-            form[Attr(m.Groups[1].Value, "name")] = WebUtility.HtmlDecode(m.Groups[2].Value);
+            form[Attr(m.Groups[1].Value, "name")] = Regex.Replace(WebUtility.HtmlDecode(m.Groups[2].Value), "^\r?\n", ""); // a browser drops the newline after <textarea>
         return form;
     }
 

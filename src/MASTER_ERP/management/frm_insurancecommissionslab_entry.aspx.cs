@@ -186,9 +186,8 @@ public partial class management_frm_insurancecommissionslab_entry : System.Web.U
                         deflag++;
                     }
                 }
-                if (deflag > 0)
                 {
-                    string[,] until_record = oDBEngine.GetFieldValue(" Master_InsCommissionSlab ", " Top 1 InsCommissionSlab_ID ", " InsCommissionSlab_Code='" + SqlText(txtslabcode.Text) + "' and InsCommissionSlab_ID > " + SqlNumber(Request.QueryString["id"].ToString().Trim()) + "  and InsCommissionSlab_Type='" + SqlText(ddltype.Value) + "' ", 1, " InsCommissionSlab_MinPPT,InsCommissionSlab_MinAmount,InsCommissionSlab_MaxAmount ");
+                    string[,] until_record = oDBEngine.GetFieldValue(" Master_InsCommissionSlab ", " Top 1 InsCommissionSlab_ID ", " InsCommissionSlab_Code='" + SqlText(txtslabcode.Text) + "' and InsCommissionSlab_ID > " + SqlNumber(Request.QueryString["id"].ToString().Trim()) + "  and InsCommissionSlab_Type='" + SqlText(ddltype.Value) + "' and InsCommissionSlab_MinPPT=" + SqlNumber(txtmint.Text), 1, " InsCommissionSlab_MinPPT,InsCommissionSlab_MinAmount,InsCommissionSlab_MaxAmount ");
                     if (until_record[0, 0] != "n")
                     {
                         lastrecord = until_record[0, 0];

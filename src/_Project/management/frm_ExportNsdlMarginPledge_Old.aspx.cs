@@ -828,7 +828,7 @@ public partial class management_frm_ExportNsdlMarginPledge_Old : System.Web.UI.P
             body = body.Replace("</Table1>", "");
             body = body.Replace("<Table1>", "");
             body = body.Replace("<?xml version=\"1.0\" standalone=\"yes\"?>", "");
-            body = body.Replace("\r\n", "");
+            body = body.Replace("\r\n", "").Replace("\n", "");
             body = body.Replace(" xml:space=\"preserve\"", "");
 
         }
