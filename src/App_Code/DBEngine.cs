@@ -68,9 +68,10 @@ public class DBEngine
         return row;
     }
 
-    // Items of value column 0 and text column 1, the given one selected.
+    // Replaces the items with those of value column 0 and text column 1, the given one selected.
     public void AddDataToDropDownList(string[,] data, DropDownList list, int selectedIndex)
     {
+        list.Items.Clear();
         AddItems(data, list);
         if (selectedIndex < list.Items.Count)
             list.SelectedIndex = selectedIndex;
