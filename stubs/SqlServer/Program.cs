@@ -157,7 +157,7 @@ exception when others then null; end $$;";
     }
 
     // A stored procedure is a PL/pgSQL function: select * from name(p => $1, ...); refcursors are result sets,
-    // the cursor named __out holds output parameters and return_value.
+    // the cursor named __out holds output parameters, return_value and rows_affected.
     void Proc(string proc, List<(string Name, byte Status, ColType T, object Value)> ps, Dictionary<string, string> names, TdsOut o)
     {
         var sent = ps.Where(p => (p.Status & 2) == 0).ToList();
@@ -192,6 +192,7 @@ exception when others then null; end $$;";
                     else Exec(c, names, o, 0xFF);
                 }
                 if (own) t.Commit();
+                if (outs != null && outs.TryGetValue("rows_affected", out var ra) && ra is not DBNull) o.Done(0xFF, 0x10, 0xC3, Convert.ToInt64(ra)); // rows the procedure wrote (ExecuteNonQuery)
                 o.B(0x79); o.I32(outs != null && outs.TryGetValue("return_value", out var rv) && rv is not DBNull ? Convert.ToInt32(rv) : 0);
                 for (int i = 0; i < ps.Count; i++)
                 {

@@ -230,7 +230,7 @@ public partial class management_display_signature_nsdl : System.Web.UI.Page
         
         bind_marketto(ddlexchange.SelectedItem.Value.ToString());
 
-        ScriptManager.RegisterStartupScript(this, GetType(), "LastCall", "PageLoad()", true);
+        ScriptManager.RegisterStartupScript(this, GetType(), "LastCall", "PageLoad();", true);
     }
 	#endregion
 	#region Save
@@ -376,8 +376,8 @@ public partial class management_display_signature_nsdl : System.Web.UI.Page
 		txtclient.Text="";
 		TextBox1.Text="";
 		TextBox4.Text="";
-        ScriptManager.RegisterStartupScript(this, GetType(), "LastCall", "PageLoad()", true);
-        ScriptManager.RegisterStartupScript(this, GetType(), "pageclose", "pageclose()", true);
+        ScriptManager.RegisterStartupScript(this, GetType(), "LastCall", "PageLoad();", true);
+        ScriptManager.RegisterStartupScript(this, GetType(), "pageclose", "pageclose();", true);
     }
 
 	public int validquantity(string str)
@@ -447,8 +447,8 @@ public partial class management_display_signature_nsdl : System.Web.UI.Page
 	#region Cancel
 	protected void btncancel_Click(object sender, EventArgs e)
     {
-        ScriptManager.RegisterStartupScript(this, GetType(), "LastCall", "PageLoad()", true);
-        ScriptManager.RegisterStartupScript(this, GetType(), "pageclose", "pageclose()", true);
+        ScriptManager.RegisterStartupScript(this, GetType(), "LastCall", "PageLoad();", true);
+        ScriptManager.RegisterStartupScript(this, GetType(), "pageclose", "pageclose();", true);
 	}
 	#endregion
 	#region holding
@@ -491,7 +491,7 @@ public partial class management_display_signature_nsdl : System.Web.UI.Page
         {
             bind_exchange();
         }
-        ScriptManager.RegisterStartupScript(this, GetType(), "LastCall", "PageLoad()", true);
+        ScriptManager.RegisterStartupScript(this, GetType(), "LastCall", "PageLoad();", true);
     }
 	#endregion
 	#region exchange for cdsl client
