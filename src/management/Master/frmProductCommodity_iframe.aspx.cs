@@ -110,12 +110,12 @@ public partial class management_frmProductCommodity_iframe : System.Web.UI.Page
         string strGrd = string.Empty;
         if (ddlSubType.Items.Count > 0)
         {
-            strGrd = "select P.Products_ID,P.Products_Name,P.Products_ShortName,P.Products_ProductTypeID,PS.ProductSubType_Name As SubTypeName,P.Products_SectorID,P.Products_DerivedFromID,P.Products_OptionType,P.Products_IndexID From Master_Products P,Master_ProductSubTypes PS Where P.Products_ProductTypeID IN (" + Products_ID + ") AND PS.ProductSubType_ID=P.Products_ProductSubTypeID Order By P.Products_ID Desc";
+            strGrd = "select P.Products_ID,P.Products_Name,P.Products_ShortName,P.Products_ProductTypeID,PS.ProductSubType_Name As SubTypeName,P.Products_SectorID,P.Products_DerivedFromID,P.Products_OptionType,P.Products_IndexID From Master_Products P Left Outer Join Master_ProductSubTypes PS On PS.ProductSubType_ID=P.Products_ProductSubTypeID Where P.Products_ProductTypeID IN (" + Products_ID + ") Order By P.Products_ID Desc";
         }
         else
         {
 
-            strGrd = "select P.Products_ID,P.Products_Name,P.Products_ShortName,P.Products_ProductTypeID,'' As SubTypeName,\r\n            P.Products_SectorID,P.Products_DerivedFromID,P.Products_OptionType,P.Products_IndexID From Master_Products P\r\n            Where P.Products_ProductTypeID IN (" + Products_ID + ")";
+            strGrd = "select P.Products_ID,P.Products_Name,P.Products_ShortName,P.Products_ProductTypeID,'' As SubTypeName,\r\n            P.Products_SectorID,P.Products_DerivedFromID,P.Products_OptionType,P.Products_IndexID From Master_Products P\r\n            Where P.Products_ProductTypeID IN (" + Products_ID + ") Order By P.Products_ID Desc";
         }
         sqlCommodity.SelectCommand = strGrd;
         gridCommodities.DataBind();
@@ -263,7 +263,7 @@ public partial class management_frmProductCommodity_iframe : System.Web.UI.Page
                 if (str[2] != "null")
                 {
                     productSubTypeID = ToSqlNumber(str[2]);
-                    DataTable DT2 = oDBEngine.GetDataTable("Master_Products", "*", "Ltrim(Rtrim(Products_ShortName))=Ltrim(Rtrim('" + ToSqlText(txtShortName.Text.Trim()) + "'))\r\n\t\t            AND Products_ProductTypeID=" + productTypeID + " And Products_ProductSubTypeID=" + productSubTypeID);
+                    DataTable DT2 = oDBEngine.GetDataTable("Master_Products", "*", "Ltrim(Rtrim(Products_ShortName))=Ltrim(Rtrim('" + ToSqlText(txtShortName.Text.Trim()) + "'))\r\n\t\t            AND Products_ProductTypeID=" + productTypeID + " And Products_ProductSubTypeID=" + productSubTypeID + " And Products_ID<>" + ToSqlNumber(hdnID.Value));
                     if (DT2.Rows.Count > 0)
                     {
                         IsExist = true;
@@ -271,7 +271,7 @@ public partial class management_frmProductCommodity_iframe : System.Web.UI.Page
                 }
                 else
                 {
-                    DataTable DT2 = oDBEngine.GetDataTable("Master_Products", "*", "Ltrim(Rtrim(Products_ShortName))=Ltrim(Rtrim('" + ToSqlText(txtShortName.Text.Trim()) + "'))\r\n\t\t            AND Products_ProductTypeID=" + productTypeID);
+                    DataTable DT2 = oDBEngine.GetDataTable("Master_Products", "*", "Ltrim(Rtrim(Products_ShortName))=Ltrim(Rtrim('" + ToSqlText(txtShortName.Text.Trim()) + "'))\r\n\t\t            AND Products_ProductTypeID=" + productTypeID + " And Products_ID<>" + ToSqlNumber(hdnID.Value));
                     if (DT2.Rows.Count > 0)
                     {
                         IsExist = true;
