@@ -9,7 +9,7 @@ for p in $run/*.pid; do [ -f "$p" ] && kill "$(cat "$p")" 2>/dev/null || true; d
 [ -f $run/pg/postmaster.pid ] && runuser -u postgres -- /usr/lib/postgresql/*/bin/pg_ctl -D $run/pg stop -m fast >/dev/null || true
 sleep 1; rm -rf $run; mkdir -p $run/csvsql $run/bin $run/ExportFiles/DematBatch $run/ExportFiles/ServerDebugging
 chmod -R 777 $run
-mkdir -p src/Bin src/ImportFiles src/Documents src/POS/Documents src/Web_Source/people/Documents
+mkdir -p src/Bin src/ImportFiles src/Documents src/POS/management/Documents src/Web_Source/people/Documents
 for d in src/_Project src/management src/PelraRia_ProjectManagement src/TrainingGround/Managementmodule; do ln -sfn $run/ExportFiles $d/ExportFiles; done
 
 dotnet build stubs/SqlServer -c Release -o $run/sqlserver -v q -nologo >/dev/null

@@ -622,7 +622,7 @@ public partial class management_InterAccountTransfer_OtherAccount : System.Web.U
                 dt1 = oDBEngine.GetDataTable("master_mainaccount", "ltrim(rtrim(mainaccount_SubLedgerType))", " mainaccount_ReferenceID=" + splitscr[0].ToString());
             else
                 dt1 = oDBEngine.GetDataTable("master_mainaccount", "ltrim(rtrim(mainaccount_SubLedgerType))", " mainaccount_ReferenceID=" + txtMainTAccount_hidden.Value.ToString());
-            DrCR[15] = dt.Rows[0][0].ToString();
+            DrCR[15] = dt1.Rows[0][0].ToString();
             DrCR[16] = Session["userid"].ToString();
             DrCR[17] = oDBEngine.GetDate();
             DrCR[18] = hdn_Brch_NonBrch.Value;
@@ -778,7 +778,7 @@ public partial class management_InterAccountTransfer_OtherAccount : System.Web.U
                 dt1 = oDBEngine.GetDataTable("master_mainaccount", "ltrim(rtrim(mainaccount_SubLedgerType))", " mainaccount_ReferenceID=" + splitscr[0].ToString());
             else
                 dt1 = oDBEngine.GetDataTable("master_mainaccount", "ltrim(rtrim(mainaccount_SubLedgerType))", " mainaccount_ReferenceID=" + txtMainTAccount_hidden.Value.ToString());
-            dr2[15] = dt.Rows[0][0].ToString();
+            dr2[15] = dt1.Rows[0][0].ToString();
             dr2[16] = Session["userid"].ToString();
             dr2[17] = oDBEngine.GetDate();
             dr2[18] = hdn_Brch_NonBrch.Value;
