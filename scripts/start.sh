@@ -22,6 +22,7 @@ pgbin=$(ls -d /usr/lib/postgresql/*/bin | tail -n 1)
 runuser -u postgres -- $pgbin/initdb -D $run/pg -U postgres --auth=trust >/dev/null
 runuser -u postgres -- $pgbin/pg_ctl -D $run/pg -l $run/pg.log -w start \
   -o "-p 5433 -k $run -c listen_addresses=127.0.0.1 -c DateStyle=ISO,MDY" >/dev/null
+export PGOPTIONS="-c client_min_messages=warning"
 psql="psql -q -h 127.0.0.1 -p 5433 -U postgres -v ON_ERROR_STOP=1"
 $psql -c "create database crm" >/dev/null
 for f in db/*.sql; do $psql -d crm -f "$f" >/dev/null; done
