@@ -39,7 +39,17 @@ public static class SQLProcedures
     {
         using (cmd.Connection)
         using (SqlDataAdapter da = new SqlDataAdapter(cmd))
-            da.Fill(ds);
+        {
+            try { da.Fill(ds); }
+            catch (SqlException e)
+            {
+                // Mono's SqlException.Message gives its errors' text twice (the joined text, then each error): pass them on once.
+                string message = "";
+                foreach (SqlError error in e.Errors)
+                    message += (message == "" ? "" : "\n") + error.Message;
+                throw new Exception(message, e);
+            }
+        }
         return ds;
     }
 

@@ -1,5 +1,6 @@
 // Stand-in for Microsoft SQL Server (SQL Server can't be had here): translates the T-SQL the project sends to PostgreSQL.
-// Only: [names], top N, isnull, getdate(), month/year, dateadd, ltrim/rtrim, substring, convert, cast(.. as datetime).
+// Only: [names], top N, isnull, getdate(), month/year, dateadd, ltrim/rtrim, substring, convert, cast(.. as datetime),
+// like (ilike: SQL Server's default collation ignores letter case).
 using System.Text;
 using System.Text.RegularExpressions;
 
@@ -103,6 +104,7 @@ static class TSql
                     int k = ps.IndexOf(w); if (k < 0) { ps.Add(w); k = ps.Count - 1; }
                     sb.Append('$').Append(k + 1); continue;
                 }
+                if (w == "like") { sb.Append("ilike"); continue; }
                 if (w == "select")
                 {
                     int k = j; bool distinct = Is(l, k, "distinct");

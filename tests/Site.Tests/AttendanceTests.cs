@@ -43,6 +43,8 @@ public class AttendanceTests
             + "insert into tbl_master_holiday_workingschdule (holw_hol_id, holw_workid) select max(hol_id), 1 from tbl_master_holiday;"
             + $"insert into tbl_trans_leaveapplication (la_cntid, la_apptype, la_startdateapr, la_enddateapr, la_joindatetime, la_consideration, la_appstatus) values ('{Emp}', 'SL', '2025-03-10', '2025-03-11', '2025-03-12', 'L', 'AP');"
             + $"insert into tbl_trans_officialdelay (od_cntid, od_type, od_from, od_to, od_reporttime) values ('{Emp}', 'OD', '2025-03-13', '2025-03-13', '11:15');"
+            + "delete from tbl_trans_officialdelay where od_cntid='EMA0000999';" // another employee's delay, not the signed-in one's
+            + "insert into tbl_trans_officialdelay (od_cntid, od_type, od_from, od_to, od_reporttime) values ('EMA0000999', 'OD', '2025-03-12', '2025-03-12', '12:34');"
             + $"update tbl_trans_attendance set atd_statusday14='A' where atd_id={atd};"
             + $"insert into tbl_trans_attendancedetail (atd_atdid, atd_dateofattendance, atd_intime, atd_outtime) values ({atd}, '2025-03-14', '10:05', '13:00')");
         var days = Days(Show("03-03-2025", "16-03-2025").Html).ToDictionary(d => d.Date, d => (d.Status, d.In, d.Out));

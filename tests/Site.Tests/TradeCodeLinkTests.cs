@@ -67,6 +67,13 @@ public class TradeCodeLinkTests
     }
 
     [Fact]
+    public void ClientSearchIgnoresLetterCase()
+    {
+        string name = Unique("Ravi"), id = Contact("CL", name);
+        Assert.Contains(id + "|" + name, Open().Get("Lookup.ashx?kind=ContactName&q=" + name.ToUpper()));
+    }
+
+    [Fact]
     public void FilterRowNarrowsTheList()
     {
         string source = Contact("CL", Unique("Source")), broker = Contact("BO", Unique("Broker")), kept = Unique("Kept"), other = Unique("Other");

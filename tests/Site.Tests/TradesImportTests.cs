@@ -13,10 +13,10 @@ public class TradesImportTests
     // A known client (seeded BF1001 on terminal T100), an unknown client code and an unknown terminal, on a new contract.
     string Lines => Header + $"1,{D},BF1001,T100,,SENSEX,FUTIDX,25-06-2026,,,B,10,100\n2,{D},U{id},T{id},9{id[..5]},S{id},OPTSTK,{D},250,CE,S,5,20\n";
 
+    // Imports the file from the page open in `web` (else a new sign-in's).
     Web Import(string lines, Web web = null)
     {
-        web ??= Web.SignIn("BSE-FO");
-        web.Get(Page);
+        if (web == null) { web = Web.SignIn("BSE-FO"); web.Get(Page); }
         web.Post(new() { ["ddlFileList"] = "4" }, "BtnSave", files: new() { ["OFDSelectFile"] = ($"bsefo{id}.csv", Encoding.ASCII.GetBytes(lines)) });
         return web;
     }
@@ -42,9 +42,25 @@ public class TradesImportTests
         Web web;
         try { web = Web.SignIn("BSE-FO"); }
         finally { Db.Exec($"delete from tbl_master_lock where lck_type='TRADE' and lck_date='{day:yyyy-MM-dd}'"); }
+        web.Get(Page);
+        Import(Lines.Replace(D, day.AddDays(1).ToString("dd-MM-yyyy")), web);
+        Assert.Contains("Import Summary", web.Html);
         Import(Lines, web);
         Assert.Contains($"Trades of {D} are locked (lock date {D}): nothing was imported.", web.Html);
+        Assert.DoesNotContain("Import Summary", web.Html); // the previous file's summary is not shown again
         Assert.Equal(0L, Count(Where));
+    }
+
+    [Fact]
+    public void FileWithoutAColumnIsRefusedOnceAndTheNextAnswerStandsAlone()
+    {
+        var web = Import(Lines.Replace("Symbol,", "Name,"));
+        Assert.Single(System.Text.RegularExpressions.Regex.Matches(web.Html, "The file has no SYMBOL column"));
+        Assert.Contains("Error importing. Please try again", web.Html);
+        Assert.Equal(0L, Count(Where));
+        Import(Lines, web);
+        Assert.DoesNotContain("Error importing", web.Html);
+        Assert.Contains("Some ProductIds Are Missing", web.Html);
     }
 
     [Fact]
@@ -76,6 +92,8 @@ public class TradesImportTests
         var web = Import(Lines);
         web.Post(new(), "btnYes");
         Assert.Contains("Data Updated Successfully", web.Html);
+        web.Post(new(), "btnTerminalNo");
+        Assert.DoesNotContain("Data Updated Successfully", web.Html); // the next answer does not repeat it
         Assert.Equal(0L, Count(Where + " and exchangetrades_productid is null"));
         Assert.Equal(1L, Count(Where + $" and exchangetrades_productid=(select products_id from master_products where products_shortname='S{id}'"
             + $" and products_tickercode='9{id[..5]}' and products_instrumenttype='OPTSTK' and products_strikeprice=250 and products_optiontype='CE'"
@@ -87,6 +105,7 @@ public class TradesImportTests
     {
         var web = Import(Lines);
         Db.Exec($"insert into tbl_master_contact (cnt_internalid, cnt_firstname, cnt_ucc, cnt_branchid, cnt_contacttype) values ('R{id[..7]}', 'R', 'U{id}', 3, 'CL')");
+        web.Get(Page);
         Import(Lines, web);
         Assert.DoesNotContain("Following Clients were not Identified", web.Html);
         Assert.Equal(2L, Count(Where));

@@ -254,11 +254,11 @@ public partial class management_frm_Attendance_EmployeeWise_fromMyPage : System.
         {
             if (query == "")
             {
-                query = "select od_cntId,od_type,od_reportTime,cast('" + x.ToString() + "' as datetime) as datetime from tbl_trans_officialdelay where (cast('" + x.ToString() + "' as datetime) between od_from and od_to) or (convert(varchar(10),'" + x.ToString() + "',103)=convert(varchar(10),od_to,103)) and od_cntId='" + txtName_hidden.Text.Trim().Replace("'", "''") + "'";
+                query = "select od_cntId,od_type,od_reportTime,cast('" + x.ToString() + "' as datetime) as datetime from tbl_trans_officialdelay where ((cast('" + x.ToString() + "' as datetime) between od_from and od_to) or (convert(varchar(10),'" + x.ToString() + "',103)=convert(varchar(10),od_to,103))) and od_cntId='" + txtName_hidden.Text.Trim().Replace("'", "''") + "'";
             }
             else
             {
-                query = query + "UNION ALL select od_cntId,od_type,od_reportTime,cast('" + x.ToString() + "' as datetime) as datetime from tbl_trans_officialdelay where (cast('" + x.ToString() + "' as datetime) between od_from and od_to) or (convert(varchar(10),'" + x.ToString() + "',103)=convert(varchar(10),od_to,103)) and od_cntId='" + txtName_hidden.Text.Trim().Replace("'", "''") + "'";
+                query = query + "UNION ALL select od_cntId,od_type,od_reportTime,cast('" + x.ToString() + "' as datetime) as datetime from tbl_trans_officialdelay where ((cast('" + x.ToString() + "' as datetime) between od_from and od_to) or (convert(varchar(10),'" + x.ToString() + "',103)=convert(varchar(10),od_to,103))) and od_cntId='" + txtName_hidden.Text.Trim().Replace("'", "''") + "'";
             }
         }
         sda = new SqlDataAdapter(query, lcon);

@@ -31,8 +31,8 @@
         </asp:DropDownList>
         Trade File: <asp:FileUpload ID="OFDSelectFile" runat="server" />
         <asp:Button ID="BtnSave" runat="server" Text="Import" OnClick="BtnSave_Click" />
-        <br /><asp:Label ID="importstatus" runat="server" ForeColor="Red" />
-        <div id="divStatus" runat="server"></div>
+        <br /><asp:Label ID="importstatus" runat="server" ForeColor="Red" EnableViewState="false" />
+        <div id="divStatus" runat="server" EnableViewState="false"></div>
         <div id="divDetails">
             <table>
                 <tr id="trYesNo" runat="server">
