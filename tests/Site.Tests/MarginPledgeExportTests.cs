@@ -58,13 +58,35 @@ public class MarginPledgeExportTests
     }
 
     [Fact]
-    public void RefusesAPoaExportWithoutSlipAndAnExportWithoutInstructions()
+    public void RefusesAnAccountTypedButNotPickedAPoaExportWithoutSlipAndAnExportWithoutInstructions()
     {
         var web = Open(1);
+        web.Post(Fields(1, NewDate(), "5", ""), "Button1");
+        web.Post(web.Type("txtAccName", "Nobody"), "Button1"); // the picked account's name typed over
+        Assert.Contains("alert('No Record Found!!!.');", web.Html);
         web.Post(Fields(1, NewDate(), "1", ""), "btnExport");
         Assert.Contains("Slip No Required!!!", web.Html);
         web.Post(Fields(1, NewDate(), "5", ""), "btnExport");
         Assert.Contains("No Record Found!!!", web.Html);
+    }
+
+    [Fact]
+    public void RecordsEachCdslExportOfThePageUnderItsOwnBatch()
+    {
+        string date = NewDate(), slip = "C" + date.Replace("-", "");
+        Add(3, "Margin Pledge", date, slip + "1", 1);
+        Add(3, "Margin Pledge", date, slip + "2", 1);
+        var web = Open(3);
+        web.Post(Fields(3, date, "3", slip + "1"), "Button1");
+        string next = Web.Fields(web.Html)["txtNextBatch"]; // the summary's next batch, which the page's SetBatch() posts with each export
+        foreach (var n in new[] { "1", "2" })
+        {
+            var fields = Fields(3, date, "3", slip + n);
+            fields["hidNewBatchNum"] = fields["hidBatchToGenerate"] = next;
+            web.Post(fields, "btnExport");
+            var batch = Db.Scalar($"select mp_batchnumber from trans_marginpledge where mp_slipnumber = '{slip + n}'");
+            Assert.Equal(batch, Db.Scalar($"select ef_batchnumber from trans_exportfiles_demat where ef_filename = '12099900_00000001_MPL_{batch:00000}.xml'"));
+        }
     }
 
     [Fact]

@@ -49,6 +49,8 @@ public class NsdlSlipTests
         var web = Open(ben, "2");
         web.Post(new() { ["Hiddenhold"] = "INE100A01011" }, "Button1");
         Assert.Matches("id=\"txtholding\"[^>]*value=\"100\"|value=\"100\"[^>]*id=\"txtholding\"", web.Html);
+        web.Post(web.Type("txtisin", "INE200A01011"), "Button1"); // typed, not picked
+        Assert.Matches("id=\"txtholding\"[^>]*value=\"40\"|value=\"40\"[^>]*id=\"txtholding\"", web.Html);
         web.Post(new() { ["Hiddenhold"] = "INE999Z01019" }, "Button1");
         Assert.Matches("id=\"txtholding\"[^>]*value=\"0\"|value=\"0\"[^>]*id=\"txtholding\"", web.Html);
         string list = web.Get("Lookup.ashx?kind=Searchslip&q=INE");

@@ -12,11 +12,12 @@ public class Web
     public string Html = "", Url = "";
     public HttpResponseMessage Response;
 
-    // Signs in as the seeded user in the named segment (NSE-CM, BSE-FO, MCX-COMM, NCDEX-COMM, ICEX-COMM, NSDL, CDSL).
-    public static Web SignIn(string segment = "NSE-CM", string password = "admin")
+    // Signs in as the seeded user in the named segment (NSE-CM, BSE-FO, MCX-COMM, NCDEX-COMM, ACCOUNTS, ICEX-COMM, NSDL, CDSL),
+    // from the sign-in page at `page` (in the browser `web`, else a new one).
+    public static Web SignIn(string segment = "NSE-CM", string password = "admin", Web web = null, string page = "Login.aspx")
     {
-        var web = new Web();
-        web.Get("Login.aspx");
+        web ??= new Web();
+        web.Get(page);
         string seg = Regex.Match(web.Html, "<option[^>]*value=\"(\\d+)\">" + Regex.Escape(segment) + "<").Groups[1].Value;
         web.Post(new() { ["txtUser"] = "admin", ["txtPassword"] = password, ["ddlSegment"] = seg }, "btnLogin");
         return web;
@@ -52,6 +53,24 @@ public class Web
         Url = url;
         return Read(http.PostAsync(url, body).Result);
     }
+
+    // Types `text` into the field `id` as a browser does: the field takes it and its oninput script runs, with the page's
+    // own scripts, on the form's fields (Jint). Answers the fields as they then stand, to post.
+    public Dictionary<string, string> Type(string id, string text)
+    {
+        var form = Fields(Html);
+        form[id] = text;
+        var elements = new Dictionary<string, Element>();
+        Element Get(string i) => elements.TryGetValue(i, out var e) ? e : elements[i] = new Element { value = form.GetValueOrDefault(i, "") };
+        var js = new Jint.Engine().SetValue("document", new { getElementById = new Func<string, Element>(Get) });
+        foreach (Match m in Regex.Matches(Html, "<script type=\"text/javascript\">(.*?)</script>", RegexOptions.Singleline))
+            try { js.Execute(m.Groups[1].Value); } catch (Jint.Runtime.JavaScriptException) { } // the ScriptManager's, which need its library
+        js.SetValue("field", Get(id)).Execute("(function () {" + Attr(Regex.Match(Html, "<input\\b[^>]*id=\"" + id + "\"[^>]*>").Value, "oninput") + "}).call(field)");
+        foreach (var e in elements) form[e.Key] = e.Value.value;
+        return form;
+    }
+
+    public class Element { public string value; }
 
     string Read(HttpResponseMessage r)
     {

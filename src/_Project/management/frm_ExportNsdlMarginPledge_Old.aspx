@@ -10,7 +10,7 @@
         function ShowTrTd(o) { (typeof o == 'string' ? $id(o) : o).style.display = ''; }
         function HideTrTd(o) { (typeof o == 'string' ? $id(o) : o).style.display = 'none'; }
         function PageLoad() { HideTrTd('trNextBatch'); $id('txtAccName').focus(); }
-        // A chosen account: "account id~DP id~client id~CM BP id" is in txtAccName_hidden.
+        // A chosen account: "account id~DP id~client id~CM BP id" is in txtAccName_hidden; none chosen (or the name typed over): "No Record Found".
         function AccountChosen(id) {
             var p = id.split('~');
             $id('hidAccId').value = p[0];
@@ -25,8 +25,8 @@
         <asp:ScriptManager ID="ScriptManager1" runat="server" />
         <h3>Margin Pledge Export</h3>
         <table>
-            <tr><td>Account</td><td><asp:TextBox ID="txtAccName" runat="server" autocomplete="off" onkeyup="CallList(this, 'MarginDpAccount', event, '', AccountChosen)" />
-                <asp:TextBox ID="txtAccName_hidden" runat="server" style="display:none" /></td></tr>
+            <tr><td>Account</td><td><asp:TextBox ID="txtAccName" runat="server" autocomplete="off" oninput="$id('txtAccName_hidden').value = 'No Record Found';" onkeyup="CallList(this, 'MarginDpAccount', event, '', AccountChosen)" />
+                <asp:TextBox ID="txtAccName_hidden" runat="server" Text="No Record Found" style="display:none" /></td></tr>
             <tr><td>Transaction Date</td><td><dxe:ASPxDateEdit ID="txtDate" runat="server" EditFormatString="dd-MM-yyyy" /></td></tr>
             <tr><td>Execution Date</td><td><dxe:ASPxDateEdit ID="txtExecDate" runat="server" EditFormatString="dd-MM-yyyy" /></td></tr>
             <tr><td>Transaction</td><td><asp:DropDownList ID="ddlTrans" runat="server">

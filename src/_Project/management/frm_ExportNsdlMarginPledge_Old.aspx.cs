@@ -380,6 +380,7 @@ public partial class management_frm_ExportNsdlMarginPledge_Old : System.Web.UI.P
                                     path = "../ExportFiles/DematBatch/" + ExportedFileName;
                                     ExportedFilePath = Server.MapPath("../ExportFiles/DematBatch/") + ExportedFileName;
                                     FileWritten = oGenericMethod.WriteFile(ds.Tables[0], path, false);
+                                    batch_num = ds.Tables[0].Rows[0]["BatchNo"].ToString();
                                     CreateXML_Format(path, ExportedFileName, ds, "CDSL");
                                 }
                             }

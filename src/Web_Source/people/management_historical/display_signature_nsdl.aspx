@@ -7,7 +7,7 @@ function $id(i) { return document.getElementById(i); }
 // Shows the delivery-out choice only for a Delivery-Out slip and puts the cursor on the ISIN box.
 function PageLoad() { $id('trDelivery').style.display = '<%= tran %>' == '7' ? '' : 'none'; $id('txtisin').focus(); }
 function pageclose() { window.close(); }
-// Asks Button1 again: for the free holding of the ISIN in Hiddenhold, or (Hiddenhold " ") for the exchanges of hiddenex.
+// Asks Button1 again: for the free holding of the ISIN in Hiddenhold (the one picked or typed in txtisin), or (Hiddenhold " ") for the exchanges of hiddenex.
 function askHolding(isin) { $id('Hiddenhold').value = isin; $id('Button1').click(); }
 function askExchange(ex, dpid) { $id('hiddenex').value = ex; if (dpid != null) $id('Hiddendpidm').value = dpid; askHolding(' '); }
 function CallAjaxisin(o, kind, e) { CallList(o, kind, e, '', askHolding); }
@@ -26,7 +26,7 @@ function CallAjaxcmbpid(o, kind, e) { CallList(o, kind, e, '', function (id) { a
   <tr><td>Client</td><td><asp:Label ID="lblname" runat="server" /> [<asp:Label ID="lblid" runat="server" />]</td></tr>
   <tr><td>Slip No.</td><td><asp:Label ID="lblslip" runat="server" /> &nbsp; Type: <asp:Label ID="lbltype" runat="server" /> &nbsp; ISINs held today: <asp:Label ID="lblhold" runat="server" /></td></tr>
   <tr><td>Market Type</td><td><asp:DropDownList ID="ddlmkt" runat="server" /> Settlement From <asp:TextBox ID="TextBox3" runat="server" autocomplete="off" /></td></tr>
-  <tr><td>ISIN</td><td><asp:TextBox ID="txtisin" runat="server" autocomplete="off" /> Free Holding <asp:TextBox ID="txtholding" runat="server" /> <asp:Button ID="Button1" runat="server" Text="Holding" OnClick="Button1_Click" /></td></tr>
+  <tr><td>ISIN</td><td><asp:TextBox ID="txtisin" runat="server" autocomplete="off" oninput="$id('Hiddenhold').value = this.value.split('[')[0];" /> Free Holding <asp:TextBox ID="txtholding" runat="server" /> <asp:Button ID="Button1" runat="server" Text="Holding" OnClick="Button1_Click" /></td></tr>
   <tr><td>Quantity</td><td><asp:TextBox ID="txtqty" runat="server" /></td></tr>
   <tr id="trDelivery"><td>Delivery-Out</td><td><asp:RadioButtonList ID="RadioButtonList1" runat="server" RepeatDirection="Horizontal">
     <asp:ListItem Value="906" Selected="True">906 Delivery-Out</asp:ListItem><asp:ListItem Value="907">907 Irreversible Delivery-Out</asp:ListItem></asp:RadioButtonList></td></tr>
