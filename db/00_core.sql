@@ -33,28 +33,31 @@ insert into tbl_master_companyexchange (exch_compid, exch_exchid, exch_segmentid
   ('COR0000001', 'EXN0000002', 'CM', 'TM', '11111'), ('COR0000001', 'EXB0000001', 'FO', 'TM', '2222'), ('COR0000001', 'EXM0000001', 'COMM', 'TM', '33333'),
   ('COR0000001', 'EXN0000004', 'COMM', 'TM', '44444'), ('COR0000001', 'EXI0000001', 'COMM', 'TM', '55555'),
   ('COR0000001', null, null, 'NSDL', 'IN300999'), ('COR0000001', null, null, 'CDSL', '12099900');
-insert into tbl_master_finyear (finyear_code, finyear_startdate, finyear_enddate) values ('2026-2027', '2026-04-01', '2027-03-31');
+-- April to March; a year ends at its last day's last moment (as a SQL Server datetime holds it).
+insert into tbl_master_finyear (finyear_code, finyear_startdate, finyear_enddate)
+  select y || '-' || (y + 1), make_date(y, 4, 1), make_timestamp(y + 1, 3, 31, 23, 59, 59.997) from generate_series(2000, 2099) y;
 insert into tbl_master_branch (branch_code, branch_description) values ('HO', 'Head Office');
 insert into tbl_master_contact (cnt_internalid, cnt_firstname, cnt_lastname, cnt_shortname, cnt_branchid, cnt_contacttype)
   values ('EMA0000001', 'Admin', 'User', 'ADMIN', 1, 'EM');
 insert into tbl_master_user (user_name, user_loginid, user_password, user_contactid, user_branchid, user_entryprofiletype)
   values ('Admin User', 'admin', 'admin', 'EMA0000001', 1, 'F');
-insert into tbl_trans_menu (mnu_menuname, mnu_menulink, mnu_segmentid) values
-  ('MCX Margin Import', '/management/mis/MCXMargin.aspx', 7),
-  ('ICEX Margin Import', '/management/mis/icexmargin.aspx', 17),
-  ('NCDEX Contracts Import', '/TrainingGround/Managementmodule/management/frmImportContractsNCDEX.aspx', 9),
-  ('Closing Rates Import', '/PelraRia_ProjectManagement/_IncludeFor_Page_IACXM2MNSEFO__imp/frm_IACXClosingRates.aspx', 5),
-  ('BSE-FO Trades Import', '/PelraRia_ProjectManagement/_IncludeFor_Page_IACXM2MNSEFO__imp/Tradesiframe.aspx', 5),
-  ('Mutual Fund Products', '/TrainingGround/Managementmodule/management/crmMutualFund.aspx', 1),
-  ('Trade Code Link', '/TrainingGround/Managementmodule/management/frmTradeCodeLink.aspx', 1),
-  ('Insurance Commission Slab', '/MASTER_ERP/management/frm_insurancecommissionslab_entry.aspx?id=ADD', 1),
-  ('Commodity Products', '/management/Master/frmProductCommodity_iframe.aspx', 7),
-  ('SEBI Banned Entities', '/Reports/management/frmSebi.aspx', 1),
-  ('Pledge Release', '/POA/management/PledgeRelease.aspx', 61),
-  ('NSDL Slip Entry', '/Web_Source/people/management_historical/frm_NsdlSlipEntry.aspx', 61),
-  ('Margin Pledge Export', '/_Project/management/frm_ExportNsdlMarginPledge_Old.aspx', 61),
-  ('My Attendance', '/OMS_Management/management/frm_Attendance_EmployeeWise_fromMyPage.aspx', 1),
-  ('Inter Account Transfer', '/POS/management/InterAccountTransfer/OtherAccount.aspx', 1);
+-- The menu: one row for each segment a page works in; a null segment: any.
+insert into tbl_trans_menu (mnu_menuname, mnu_menulink, mnu_segmentid) select m, l, unnest(s) from (values
+  ('MCX Margin Import', '/management/mis/MCXMargin.aspx', array[7]),
+  ('ICEX Margin Import', '/management/mis/icexmargin.aspx', array[17]),
+  ('NCDEX Contracts Import', '/TrainingGround/Managementmodule/management/frmImportContractsNCDEX.aspx', array[9]),
+  ('Closing Rates Import', '/PelraRia_ProjectManagement/_IncludeFor_Page_IACXM2MNSEFO__imp/frm_IACXClosingRates.aspx', array[5]),
+  ('BSE-FO Trades Import', '/PelraRia_ProjectManagement/_IncludeFor_Page_IACXM2MNSEFO__imp/Tradesiframe.aspx', array[5]),
+  ('Mutual Fund Products', '/TrainingGround/Managementmodule/management/crmMutualFund.aspx', array[null::int]),
+  ('Trade Code Link', '/TrainingGround/Managementmodule/management/frmTradeCodeLink.aspx', array[1, 5, 7, 9, 17]),
+  ('Insurance Commission Slab', '/MASTER_ERP/management/frm_insurancecommissionslab_entry.aspx?id=ADD', array[null::int]),
+  ('Commodity Products', '/management/Master/frmProductCommodity_iframe.aspx', array[7, 9, 10, 17]),
+  ('SEBI Banned Entities', '/Reports/management/frmSebi.aspx', array[null::int]),
+  ('Pledge Release', '/POA/management/PledgeRelease.aspx', array[61, 62]),
+  ('NSDL Slip Entry', '/Web_Source/people/management_historical/frm_NsdlSlipEntry.aspx', array[61]),
+  ('Margin Pledge Export', '/_Project/management/frm_ExportNsdlMarginPledge_Old.aspx', array[61, 62]),
+  ('My Attendance', '/OMS_Management/management/frm_Attendance_EmployeeWise_fromMyPage.aspx', array[null::int]),
+  ('Inter Account Transfer', '/POS/management/InterAccountTransfer/OtherAccount.aspx', array[null::int])) v(m, l, s);
 insert into tbl_trans_access select 1, mnu_id, 'All' from tbl_trans_menu;
 
 -- The company's own DP accounts (pledge, margin and pool accounts) at its depository participants.

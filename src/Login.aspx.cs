@@ -10,9 +10,9 @@ public partial class Login : Page
 
     protected void Page_Load(object sender, EventArgs e)
     {
-        if (Request.QueryString["signoff"] != null) Session.Abandon();
         if (!IsPostBack)
         {
+            if (Request.QueryString["signoff"] != null) Session.Abandon();
             ddlSegment.DataSource = oDBEngine.GetDataTable("tbl_master_segment", "seg_id,seg_name", null, "seg_id");
             ddlSegment.DataBind();
         }
@@ -52,10 +52,10 @@ public partial class Login : Page
         Session["userbranchHierarchy"] = branches;
         foreach (DataRow l in oDBEngine.GetDataTable("tbl_master_lock", "lck_type,lck_date", "lck_compid='" + company + "' and lck_segmentid=" + Convert.ToInt32(segment)).Rows)
             Session["LCK" + l["lck_type"].ToString().Trim()] = l["lck_date"];
-        oDBEngine.DeleteValue("tbl_trans_lastsegment", "ls_userid=" + userid);
+        oDBEngine.DeleteValue("tbl_trans_lastsegment", "ls_userid=" + userid + " and ls_lastsegment=" + segment);
         oDBEngine.InsurtFieldValue("tbl_trans_lastsegment", "ls_userid,ls_lastsegment,ls_lastcompany,ls_lastfinyear", userid + "," + segment + ",'" + company + "','" + Session["LastFinYear"] + "'");
         lblUser.Text = u["user_name"].ToString() + " [" + ddlSegment.SelectedItem.Text + "]";
-        rptMenu.DataSource = oDBEngine.GetDataTable("tbl_trans_menu", "mnu_menuName,mnu_menuLink", "mnu_id in (select acc_menuid from tbl_trans_access where acc_userid=" + userid + ")", "mnu_id");
+        rptMenu.DataSource = oDBEngine.GetDataTable("tbl_trans_menu", "mnu_menuName,mnu_menuLink", "mnu_id in (select acc_menuid from tbl_trans_access where acc_userid=" + userid + ") and (mnu_segmentid=" + segment + " or mnu_segmentid is null)", "mnu_id");
         rptMenu.DataBind();
         pnlLogin.Visible = false;
         pnlMenu.Visible = true;
