@@ -95,6 +95,9 @@ public class MarginPledgeExportTests
         string date = NewDate(), slip = "E" + date.Replace("-", "");
         Add(3, "Margin Pledge", date, slip, 1);
         Db.Exec("update config_globalsettings set globalsettings_value = '1' where globalsettings_name = 'GS_CDSLENCRYPTION' and globalsettings_segmentid = '12099900'");
+        const string key = "/tmp/crm/bin/cdslencrypt.key"; // the tool's key, handed over only after 4 s: a slow encryption
+        System.Diagnostics.Process.Start("mkfifo", key).WaitForExit();
+        var slow = Task.Run(() => { Thread.Sleep(4000); File.WriteAllText(key, "CDSL-DP-KEY"); });
         try
         {
             var web = Open(3);
@@ -109,6 +112,8 @@ public class MarginPledgeExportTests
         finally
         {
             Db.Exec("update config_globalsettings set globalsettings_value = '0' where globalsettings_name = 'GS_CDSLENCRYPTION'");
+            slow.Wait(10000);
+            File.Delete(key);
         }
     }
 

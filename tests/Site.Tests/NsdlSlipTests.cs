@@ -11,7 +11,7 @@ public class NsdlSlipTests
     {
         string ben = Random.Shared.Next(20000000, 99999999).ToString();
         Db.Exec("insert into master_nsdlclients (nsdlclients_dpid, nsdlclients_benaccountid, nsdlclients_benfirstholdername, nsdlclients_correspondingbpid, nsdlclients_branchid)"
-            + $" values ('IN300999', '{ben}', 'Test {ben}', 'IN001002', 1)");
+            + $" values ('IN300999', '{ben}', 'Test & Co {ben}', 'IN001002', 1)");
         Db.Exec("insert into trans_nsdlholding (nsdlholding_dpid, nsdlholding_benaccountnumber, nsdlholding_isin, nsdlholding_isinname, nsdlholding_freebalance, nsdlholding_statementdatetime)"
             + $" values ('IN300999', '{ben}', 'INE100A01011', 'ALPHA', 100, localtimestamp), ('IN300999', '{ben}', 'INE200A01011', 'BETA', 40, localtimestamp)");
         return ben;
@@ -33,13 +33,14 @@ public class NsdlSlipTests
     {
         string ben = NewClient();
         var web = Open(ben, "5");
-        Assert.Contains($"id=\"lblname\">Test {ben}<", web.Html);
+        Assert.Contains($"id=\"lblname\">Test &amp; Co {ben}<", web.Html);
         Assert.Contains($"id=\"lblid\">{ben}<", web.Html);
         Assert.Contains($"id=\"lblslip\">S{ben}<", web.Html);
         Assert.Contains("id=\"lbltype\">Inter-Settlement<", web.Html);
         Assert.Contains("id=\"lblhold\">2<", web.Html);
         Assert.Contains("value=\"IN001002\">NSCCL<", Select(web, "ddlexchange"));
         Assert.Contains("value=\"03\">Trade for Trade<", Select(web, "ddlmkt"));
+        Assert.Contains("SignOff();", new Web().Get(Dir + "display_signature_nsdl.aspx?id=X")); // signed out
     }
 
     [Fact]
@@ -63,9 +64,9 @@ public class NsdlSlipTests
     {
         string ben = NewClient();
         var web = Open(ben, "2");
-        foreach (var (isin, held, qty) in new[] { ("INE100A01011[ALPHA]", "100", "30"), ("INE200A01011[BETA]", "40", "10"), ("INE100A01011[ALPHA]", "100", "20") })
+        foreach (var (isin, held, qty, dp) in new[] { ("INE100A01011[ALPHA]", "100", "30", ""), ("INE200A01011[BETA]", "40", "10", ""), ("INE100A01011[ALPHA]", "100", "20", "IN300888") })
         {
-            web.Post(new() { ["txtisin"] = isin, ["txtholding"] = held, ["txtqty"] = qty }, "btnsave");
+            web.Post(new() { ["txtisin"] = isin, ["txtholding"] = held, ["txtqty"] = qty, ["txtdpid"] = dp }, "btnsave"); // the DP id typed, not picked
             Assert.Contains("alert('Inserted successfully')", web.Html);
         }
         string root = AppContext.BaseDirectory;
@@ -73,7 +74,7 @@ public class NsdlSlipTests
         var lines = XDocument.Load(Path.Combine(root, $"src/Web_Source/people/Documents/S{ben}nsdl")).Root.Elements("Transaction").ToList();
         Assert.Equal(3, lines.Count);
         Assert.Equal(new[] { "70", "30", "50" }, lines.Select(l => (string)l.Element("balance")));
-        Assert.Equal(new[] { "INE100A01011", ben, "2" }, new[] { "isin", "clientid", "transactiontype" }.Select(c => (string)lines[2].Element(c)));
+        Assert.Equal(new[] { "INE100A01011", ben, "2", "IN300888" }, new[] { "isin", "clientid", "transactiontype", "counterclientid" }.Select(c => (string)lines[2].Element(c)));
     }
 
     [Fact]

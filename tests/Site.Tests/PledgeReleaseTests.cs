@@ -38,6 +38,7 @@ public class PledgeReleaseTests
         Assert.Contains("selected=\"selected\" value=\"1~IN300999~10000001~[MRGINP]~IN555501~61\">Margin Pledge NSDL<", from);
         Assert.DoesNotContain("value=\"1~", to);
         Assert.Single(Regex.Matches(to, Regex.Escape(Acc2)));
+        Assert.Contains("SignOff();", new Web().Get("POA/management/PledgeRelease.aspx")); // signed out
     }
 
     [Fact]

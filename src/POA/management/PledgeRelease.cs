@@ -31,6 +31,7 @@ public partial class management_PledgeRelease : System.Web.UI.Page, System.Web.U
         if (System.Web.HttpContext.Current.Session["userid"] == null)
         {
             this.Page.ClientScript.RegisterStartupScript(this.GetType(), "SighOff", "<script>SignOff();</script>");
+            return;
         }
         if(!IsPostBack)
         {
@@ -336,13 +337,14 @@ public partial class management_PledgeRelease : System.Web.UI.Page, System.Web.U
             Label lblClientdPdID = (Label)grid.FindControl("lblClientdPdID");
             Label lblClientDP = (Label)grid.FindControl("lblClientDP");
             System.Web.UI.WebControls.CheckBox chkSelected = (System.Web.UI.WebControls.CheckBox)grid.FindControl("chkSelected");
-            if (chkSelected.Checked == true && txtReleaseQty.Text.ToString().Trim() != "0")
+            decimal releaseQty;
+            if (chkSelected.Checked == true && decimal.TryParse(txtReleaseQty.Text.Trim(), out releaseQty) && releaseQty != 0)
             {
                             DataRow row_tblOrder = dt_AccountTable.NewRow();
                             row_tblOrder[0] = lblCustomerID.Text.ToString().Trim();
                             row_tblOrder[1] = lblProduct.Text.ToString().Trim();
                             row_tblOrder[2] = lblISINcode.Text.ToString().Trim();
-                            row_tblOrder[3] = txtReleaseQty.Text;
+                            row_tblOrder[3] = releaseQty;
                             row_tblOrder[4] = lblSegID.Text.ToString().Trim();
                             row_tblOrder[5] = lblReference.Text.ToString().Trim();
                             row_tblOrder[6] = lblClientdPdID.Text.ToString().Trim();
@@ -351,12 +353,13 @@ public partial class management_PledgeRelease : System.Web.UI.Page, System.Web.U
 
             }
         }
-        DataTable dt_Permission = oDBEngine.GetDataTable("tbl_trans_menu ", "mnu_id ", " mnu_menuLink like '%"+Request.Url.ToString().Split('/')[5].Replace("'", "''")+"%' and mnu_segmentid='"+Convert.ToString(HttpContext.Current.Session["userlastsegment"]).Replace("'", "''")+"'");
+        DataTable dt_Permission = oDBEngine.GetDataTable("tbl_trans_menu ", "mnu_id ", " mnu_menuLink like '%/"+Request.Url.ToString().Split('/')[5].Replace("'", "''")+"' and mnu_segmentid='"+Convert.ToString(HttpContext.Current.Session["userlastsegment"]).Replace("'", "''")+"'");
        if (dt_Permission.Rows.Count > 0)
         {
         string ReportingDatavalue = oconverter.ConvertDataTableToXML(dt_AccountTable);
         string connString = System.Configuration.ConfigurationManager.AppSettings["DBConnectionDefault"];
-        SqlConnection sqlConn = new SqlConnection(connString);
+        using (SqlConnection sqlConn = new SqlConnection(connString))
+        {
         sqlConn.Open();
         SqlCommand cmdProcedure = new SqlCommand("[Process_PledgeRelease]", sqlConn);
         cmdProcedure.CommandType = CommandType.StoredProcedure;
@@ -385,6 +388,7 @@ public partial class management_PledgeRelease : System.Web.UI.Page, System.Web.U
         cmdProcedure.CommandTimeout = 0;
         Count = cmdProcedure.ExecuteNonQuery();
         sqlConn.Close();
+        }
         if (Count > 0)
         {
                                 ScriptManager.RegisterStartupScript(this, this.GetType(), "alertstatus", "alertstatus('Processing Successfully !!');", true);

@@ -877,6 +877,7 @@ public partial class management_frm_ExportNsdlMarginPledge_Old : System.Web.UI.P
         }
         counter = 0;
         trimIndex = 0;
+        size = body.Length;
         int index2;
         index1 = "";
         while (counter <= size && trimIndex > -1)
@@ -996,11 +997,13 @@ public partial class management_frm_ExportNsdlMarginPledge_Old : System.Web.UI.P
         {
             EncryptionFilePath = "\"" + EncryptionFilePath + "\"";
         }
-        System.Diagnostics.Process ps = new System.Diagnostics.Process();
+        using (System.Diagnostics.Process ps = new System.Diagnostics.Process())
+        {
         ps.StartInfo.FileName = EncryptionPath;
         ps.StartInfo.Arguments = EncryptionFilePath;
         ps.Start();
-        System.Threading.Thread.Sleep(2000);
+        ps.WaitForExit();
+        }
 
         string folderPath = System.Configuration.ConfigurationManager.AppSettings["Encryption_FilePath"].ToString().Trim();
         DirectoryInfo DictDecEve = new DirectoryInfo(folderPath);

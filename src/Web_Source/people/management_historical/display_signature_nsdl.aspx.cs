@@ -21,16 +21,17 @@ public partial class management_display_signature_nsdl : System.Web.UI.Page
    Converter Oconverter = new Converter();
    DataTable DT = new DataTable();
    DataSet datatemp = new DataSet(); 
-   public static string ServerVaraible1, tran, dpId;	
+   public string ServerVaraible1, tran, dpId;	
    public string sourceex = "";
 	#region page Load
 	protected void Page_Load(object sender, EventArgs e)
 	{
-        tran = Session["transactiontype"].ToString();
+        tran = Convert.ToString(Session["transactiontype"]);
 
         if (HttpContext.Current.Session["userid"] == null)
         {
             Page.ClientScript.RegisterStartupScript(GetType(), "SighOff", "<script>SignOff();</script>");
+            return;
         }
 
 
@@ -67,7 +68,7 @@ public partial class management_display_signature_nsdl : System.Web.UI.Page
             else if (tran == "7") { tt = "Delivery-Out"; }
             else if (tran == "8") { tt = "CM pool to pool"; }
 
-            lblname.Text = Request.QueryString["id"].ToString().Split('[')[0];
+            lblname.Text = Server.HtmlEncode(Request.QueryString["id"].ToString().Split('[')[0]);
             lblid.Text = Session["BenAccountNumber"].ToString();
             lblslip.Text = Session["slipno"].ToString().Split('~')[0];
             lbltype.Text = tt;
@@ -246,7 +247,7 @@ public partial class management_display_signature_nsdl : System.Web.UI.Page
             if (tran != "4")
             {
                 dpid = txtdpid.Text.Split('[')[0];
-                dpid = dpid.Remove(txtdpid.Text.Split('[')[0].Length - 1, 1);
+                dpid = dpid.Trim();
             }
             else
             {
@@ -259,7 +260,7 @@ public partial class management_display_signature_nsdl : System.Web.UI.Page
             if (txtclient.Text.Contains("["))
             {
                 clt = txtclient.Text.Split('[')[0];
-                clt = clt.Remove(txtclient.Text.Split('[')[0].Length - 1, 1);
+                clt = clt.Trim();
             }
             else
             {
@@ -280,7 +281,7 @@ public partial class management_display_signature_nsdl : System.Web.UI.Page
         {
             mktto = "";
         }
-        else if (TextBox3.Text == "")
+        if (TextBox3.Text == "")
         {
             mkt = "";
         }
@@ -458,8 +459,8 @@ public partial class management_display_signature_nsdl : System.Web.UI.Page
         if (Hiddenhold.Value != " ")
         {
 
-            SqlConnection conn = new SqlConnection(ConfigurationSettings.AppSettings["DBConnectionDefault"]);
-
+            using (SqlConnection conn = new SqlConnection(ConfigurationSettings.AppSettings["DBConnectionDefault"]))
+            {
             if (conn.State == System.Data.ConnectionState.Open)
             {
                 conn.Close();
@@ -475,6 +476,7 @@ public partial class management_display_signature_nsdl : System.Web.UI.Page
             cmd.Parameters.AddWithValue("@settlement", TextBox3.Text);
             SqlDataAdapter da = new SqlDataAdapter(cmd);
             da.Fill(DT);
+            }
             try
             {
                 txtholding.Text = DT.Rows[0][0].ToString().Split('~')[0];
