@@ -91,5 +91,12 @@ namespace Aspose.Cells
         internal Hyperlink(IXLCell cell) { this.cell = cell; }
         // The text the linked cell shows.
         public string TextToDisplay { get { return cell.GetFormattedString(); } }
+        // The linked cell (0-based row).
+        public CellArea Area { get { return new CellArea { StartRow = cell.Address.RowNumber - 1 }; } }
+    }
+
+    public struct CellArea
+    {
+        public int StartRow;
     }
 }

@@ -51,10 +51,11 @@ public class SebiTests
     {
         Db.Exec($"delete from master_bannedentity where bannedentity_pan = '{ClientPan}'");
         string other = NewPan();
-        var web = Import(Workbook((new DateTime(2026, 3, 15), "Ravi K Mehta", ClientPan), (new DateTime(2026, 3, 16), "Other Trading Co.", other)));
+        var web = Import(Workbook((new DateTime(2026, 3, 15), "Ravi K Mehta", ClientPan), (new DateTime(2026, 3, 16), "Other Trading Co.", other),
+            (new DateTime(2026, 3, 17), "No PAN Ltd", null)));
         Assert.Contains("Process Completed!", web.Html);
         Assert.Equal(1L, Stored(ClientPan));
-        Assert.Equal(1L, Stored(other));
+        Assert.Equal(1L, Stored(other)); // not given to the row without a PAN
         Assert.Contains("<td>Ravi K Mehta[RKM001]</td><td>RKM001</td><td>15 Mar 2026</td><td>3 years</td>", web.Html);
         Assert.Contains("height();", web.Html);
     }

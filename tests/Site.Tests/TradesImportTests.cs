@@ -26,13 +26,13 @@ public class TradesImportTests
     [Fact]
     public void ImportShowsSummaryAndUnidentifiedClientsAndTerminals()
     {
-        var web = Import(Lines);
+        var web = Import(Lines.Replace($"U{id}", $"U&{id}").Replace($"T{id}", $"T&{id}")); // codes with an ampersand
         Assert.Contains("<td align=\"right\">2</td><td align=\"right\">1,000.00</td><td align=\"right\">100.00</td><td align=\"right\" nowrap>-900.00</td>", web.Html);
-        Assert.Contains("Following Clients were not Identified.</td></tr><tr style=\"background-color: lavender ;text-align:left\"><td>U" + id + "</td>", web.Html);
-        Assert.Contains("<td>T" + id + "</td>", web.Html);
+        Assert.Contains("Following Clients were not Identified.</td></tr><tr style=\"background-color: lavender ;text-align:left\"><td>U&amp;" + id + "</td>", web.Html);
+        Assert.Contains("<td>T&amp;" + id + "</td>", web.Html);
         Assert.Contains("Some ProductIds Are Missing", web.Html);
         Assert.Equal(1L, Count(Where + " and exchangetrades_customerid='CLB0000001' and exchangetrades_branchid=1 and exchangetrades_productid is not null"));
-        Assert.Equal(1L, Count(Where + $" and exchangetrades_customerucc='U{id}' and exchangetrades_customerid is null and exchangetrades_productid is null"));
+        Assert.Equal(1L, Count(Where + $" and exchangetrades_customerucc='U&{id}' and exchangetrades_customerid is null and exchangetrades_productid is null"));
     }
 
     [Fact]
@@ -98,6 +98,10 @@ public class TradesImportTests
         Assert.Equal(1L, Count(Where + $" and exchangetrades_productid=(select products_id from master_products where products_shortname='S{id}'"
             + $" and products_tickercode='9{id[..5]}' and products_instrumenttype='OPTSTK' and products_strikeprice=250 and products_optiontype='CE'"
             + $" and products_expirydate='{day:yyyy-MM-dd}' and products_exchangesegmentid=2)"));
+        Import(Lines + $"3,{D},BF1001,T100,,E{id},FUTSTK,,,,B,1,10\n", web); // a trade without its expiry
+        web.Post(new(), "btnYes");
+        Assert.Contains("Error importing. Please try again", web.Html);
+        Assert.DoesNotContain("Data Updated Successfully", web.Html);
     }
 
     [Fact]

@@ -54,22 +54,21 @@ public partial class management_Tradesiframe : System.Web.UI.Page
     protected void BtnSave_Click(object sender, EventArgs e)
     {
 
-
+        string UploadPath1 = "";
         try
         {
             FileInfo inf = new FileInfo(OFDSelectFile.FileName);
-            String FileName = Path.GetFullPath(OFDSelectFile.PostedFile.FileName);
-            string newFileName = System.IO.Path.GetFileName(OFDSelectFile.PostedFile.FileName);
-            UploadPath = Server.MapPath(System.Configuration.ConfigurationManager.AppSettings["SaveCSV"].ToString() + newFileName);
-            OFDSelectFile.PostedFile.SaveAs(UploadPath);
-            FileInfo oFile101 = new FileInfo(UploadPath);
-            string UploadPath1 = System.Configuration.ConfigurationManager.AppSettings["SaveCSVsql"];
-            UploadPath1 = Path.Combine(UploadPath1, newFileName);
-            FFIXCSV = new FileInfo(UploadPath);
-            File.Copy(UploadPath, UploadPath1, true);
-
             if (OFDSelectFile.HasFile)
             {
+                String FileName = Path.GetFullPath(OFDSelectFile.PostedFile.FileName);
+                string newFileName = Guid.NewGuid().ToString("N") + Path.GetExtension(OFDSelectFile.PostedFile.FileName);
+                UploadPath = Server.MapPath(System.Configuration.ConfigurationManager.AppSettings["SaveCSV"].ToString() + newFileName);
+                OFDSelectFile.PostedFile.SaveAs(UploadPath);
+                FileInfo oFile101 = new FileInfo(UploadPath);
+                UploadPath1 = System.Configuration.ConfigurationManager.AppSettings["SaveCSVsql"];
+                UploadPath1 = Path.Combine(UploadPath1, newFileName);
+                FFIXCSV = new FileInfo(UploadPath);
+                File.Copy(UploadPath, UploadPath1, true);
 
                 ClsSQLCSV Csv = new ClsSQLCSV();
 
@@ -170,21 +169,24 @@ public partial class management_Tradesiframe : System.Web.UI.Page
                             ShowSummary(ds);
                         }
                 }
-                if (File.Exists(UploadPath))
-                {
-                    File.Delete(UploadPath);
-                }
-                if (File.Exists(UploadPath1))
-                {
-                    File.Delete(UploadPath1);
-                }
             }
         }
         catch (Exception ex)
         {
 
-            importstatus.Text = ex.Message.ToString() + "<br>";
+            importstatus.Text = Server.HtmlEncode(ex.Message) + "<br>";
             importstatus.Text += "Error importing. Please try again";
+        }
+        finally
+        {
+            if (File.Exists(UploadPath))
+            {
+                File.Delete(UploadPath);
+            }
+            if (File.Exists(UploadPath1))
+            {
+                File.Delete(UploadPath1);
+            }
         }
     }
     #endregion
@@ -227,7 +229,7 @@ public partial class management_Tradesiframe : System.Web.UI.Page
                     stBuilder += "<tr style=\"background-color: lavender ;text-align:left\">";
                     k = 0;
                 }
-                stBuilder = stBuilder + "<td>" + ds.Tables[1].Rows[i]["EXCHANGETRADES_CUSTOMERUCC"] + "</td>";
+                stBuilder = stBuilder + "<td>" + Server.HtmlEncode(ds.Tables[1].Rows[i]["EXCHANGETRADES_CUSTOMERUCC"].ToString()) + "</td>";
                 k++;
             }
             stBuilder += "</tr>";
@@ -316,7 +318,7 @@ public partial class management_Tradesiframe : System.Web.UI.Page
                     stBuilder += "<tr style=\"background-color: lavender ;text-align:left\">";
                     k = 0;
                 }
-                stBuilder = stBuilder + "<td>" + ds.Tables[3].Rows[i]["TERMINALID"] + "</td>";
+                stBuilder = stBuilder + "<td>" + Server.HtmlEncode(ds.Tables[3].Rows[i]["TERMINALID"].ToString()) + "</td>";
                 k++;
             }
             stBuilder += "</tr>";
@@ -477,6 +479,7 @@ public partial class management_Tradesiframe : System.Web.UI.Page
         }
         catch (Exception ex)
         {
+            importstatus.Text += Server.HtmlEncode(ex.Message) + "<br>";
         }
     }
 
@@ -485,7 +488,7 @@ public partial class management_Tradesiframe : System.Web.UI.Page
     protected void btnYes_Click(object sender, EventArgs e)
     {
         ImportBSEScrip();
-        importstatus.Text = "Data Updated Successfully";
+        importstatus.Text += importstatus.Text == "" ? "Data Updated Successfully" : "Error importing. Please try again";
         lblYesNo.Text = "";
         trYesNo.Style["display"] = "none";
     }

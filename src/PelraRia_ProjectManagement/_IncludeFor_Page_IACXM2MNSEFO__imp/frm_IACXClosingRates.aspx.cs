@@ -40,27 +40,29 @@ public partial class management_frm_IACXClosingRates : System.Web.UI.Page
     #region Save Event
     protected void BtnSave_Click(object sender, EventArgs e)
     {
-        string UploadPath = string.Empty;
+        string UploadPath = string.Empty, UploadPath1 = string.Empty;
         oGenericMethod = new GenericMethod();
         oGenericStoreProcedure = new GenericStoreProcedure();
         try
         {
-            Path.GetExtension(OFDSelectFile.FileName);
-            String FileName = Path.GetFullPath(OFDSelectFile.PostedFile.FileName);
-            string newFileName = System.IO.Path.GetFileName(OFDSelectFile.PostedFile.FileName);
-            UploadPath = Server.MapPath(System.Configuration.ConfigurationManager.AppSettings["SaveCSV"].ToString() + newFileName);
-            OFDSelectFile.PostedFile.SaveAs(UploadPath);
-
-            FileInfo oFile101 = new FileInfo(UploadPath);
-            string UploadPath1 = System.Configuration.ConfigurationManager.AppSettings["SaveCSVsql"];
-            UploadPath1 = Path.Combine(UploadPath1, newFileName);
-            FileInfo FFIXCSV = new FileInfo(UploadPath);
-            String[] InputParameter = new String[3];
-            File.Copy(UploadPath, UploadPath1, true);
-
             if (OFDSelectFile.HasFile)
             {
+                if (Path.GetExtension(OFDSelectFile.FileName).ToLower() != ".csv")
+                {
+                    Page.ClientScript.RegisterStartupScript(this.GetType(), "PageScript", "<script language='javascript'>alert('Selected File Must Be A CSV File!');</script>");
+                    return;
+                }
+                String FileName = Path.GetFullPath(OFDSelectFile.PostedFile.FileName);
+                string newFileName = Guid.NewGuid().ToString("N") + Path.GetExtension(OFDSelectFile.PostedFile.FileName);
+                UploadPath = Server.MapPath(System.Configuration.ConfigurationManager.AppSettings["SaveCSV"].ToString() + newFileName);
+                OFDSelectFile.PostedFile.SaveAs(UploadPath);
 
+                FileInfo oFile101 = new FileInfo(UploadPath);
+                UploadPath1 = System.Configuration.ConfigurationManager.AppSettings["SaveCSVsql"];
+                UploadPath1 = Path.Combine(UploadPath1, newFileName);
+                FileInfo FFIXCSV = new FileInfo(UploadPath);
+                String[] InputParameter = new String[3];
+                File.Copy(UploadPath, UploadPath1, true);
 
                 oDBEngine = new DBEngine(System.Configuration.ConfigurationManager.AppSettings["DBConnectionDefault"]);
                 oGenericStoreProcedure = new GenericStoreProcedure();
@@ -96,20 +98,23 @@ public partial class management_frm_IACXClosingRates : System.Web.UI.Page
                         }
                     }
                 }
-                if (File.Exists(UploadPath))
-                {
-                    File.Delete(UploadPath);
-                }
-                if (File.Exists(UploadPath1))
-                {
-                    File.Delete(UploadPath1);
-                }
 
             }
         }
         catch (Exception ex)
         {          
-          
+            Page.ClientScript.RegisterStartupScript(this.GetType(), "PageScript", "<script language='javascript'>alert('Error importing: " + HttpUtility.JavaScriptStringEncode(ex.Message) + "');</script>");
+        }
+        finally
+        {
+            if (File.Exists(UploadPath))
+            {
+                File.Delete(UploadPath);
+            }
+            if (File.Exists(UploadPath1))
+            {
+                File.Delete(UploadPath1);
+            }
         }
     }
     #endregion

@@ -122,6 +122,7 @@ public partial class management_frmSebi : System.Web.UI.Page
                 {
                     break;
                 }
+                orderdate = OrderofParticulars = EntityName = Pancard = Period = NSECircularNo = DateofNseCircular = URL = "";
                 if (sheet1.Cells[i, 0].Value != null)
                 {
                     orderdate = sheet1.Cells[i, 0].Value.ToString();
@@ -253,11 +254,13 @@ public partial class management_frmSebi : System.Web.UI.Page
                     NSECircularNo.Replace(char.ConvertFromUtf32(10), "");
                     NSECircularNo.Trim();
                     NSECircularNo.Normalize();
-                    if (URLINDEX < sheet1.Hyperlinks.Count)
+                    for (URLINDEX = 0; URLINDEX < sheet1.Hyperlinks.Count; URLINDEX++)
                     {
-                        hdnLink.Value = sheet1.Hyperlinks[URLINDEX].TextToDisplay.ToString();
-                        URL = hdnLink.Value.ToString();
-                        URLINDEX = URLINDEX + 1;
+                        if (sheet1.Hyperlinks[URLINDEX].Area.StartRow == i)
+                        {
+                            hdnLink.Value = sheet1.Hyperlinks[URLINDEX].TextToDisplay.ToString();
+                            URL = hdnLink.Value.ToString();
+                        }
                     }
                    
                    
@@ -350,7 +353,7 @@ public partial class management_frmSebi : System.Web.UI.Page
 
                 QResult = 0;
                 e.UpdateProgress(ProgressBar1.Maximum, "Updated Completed.....");
-                if (RowsInserted == ProgressBar1.Maximum)
+                if (maxcount == ProgressBar1.Maximum)
                 {
                     if (File.Exists(UploadPath))
                     {
@@ -428,7 +431,7 @@ public partial class management_frmSebi : System.Web.UI.Page
         for (int i = 0; i < inpString.Length; i++)
         {
             char ch = inpString[i];
-            if ((byte)ch >= 32 && (byte)ch <= 128)
+            if (ch >= 32 && ch <= 128)
                 outPutString += ch;
         }
         return outPutString;

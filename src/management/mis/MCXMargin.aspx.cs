@@ -23,7 +23,7 @@ public partial class management_MCXMargin : System.Web.UI.Page
     public string[] InputType1 = new string[20];
     public string[] InputValue1 = new string[20];
     DataTable dt1 = new DataTable();
-    public static string path, FileName;
+    public string path, FileName;
     protected void Page_Load(object sender, EventArgs e)
     {
 
@@ -31,6 +31,7 @@ public partial class management_MCXMargin : System.Web.UI.Page
     }
     protected void BtnSave_Click(object sender, EventArgs e)
     {
+        string FilePath = "";
         try
         {
 
@@ -46,11 +47,16 @@ public partial class management_MCXMargin : System.Web.UI.Page
                 
 
 
+                if (Path.GetExtension(MCXMarginSelectFile.FileName).ToLower() != ".csv")
+                {
+                    Page.ClientScript.RegisterStartupScript(this.GetType(), "PageScript", "<script language='javascript'>alert('Selected File Must Be A CSV File!');</script>");
+                    return;
+                }
                 TransctionDescription TransDesc = new TransctionDescription();
                 string FullPathDESCRIPTOR = Path.GetFullPath(MCXMarginSelectFile.PostedFile.FileName);
-                FileName = Path.GetFileName(MCXMarginSelectFile.PostedFile.FileName);
+                FileName = Guid.NewGuid().ToString("N") + Path.GetExtension(MCXMarginSelectFile.PostedFile.FileName);
 
-                string FilePath = Server.MapPath(ConfigurationManager.AppSettings["SaveCSV"].ToString() + FileName);
+                FilePath = Server.MapPath(ConfigurationManager.AppSettings["SaveCSV"].ToString() + FileName);
                 MCXMarginSelectFile.PostedFile.SaveAs(FilePath);
 
                 FileInfo FIDESCRIPTOR = new FileInfo(FilePath);
@@ -92,22 +98,25 @@ public partial class management_MCXMargin : System.Web.UI.Page
                 #endregion SP_INSUP_ICEXMARGIN
 
                 Page.ClientScript.RegisterStartupScript(this.GetType(), "PageScript", "<script language='javascript'>alert('Import Successfully!');</script>");
-                if (File.Exists(FilePath))
-                {
-
-                    File.Delete(FilePath);
-                }
-                if (File.Exists(path))
-                {
-
-                    File.Delete(path);
-                }
             }
 
         }
         catch (Exception ex)
         {
+            Page.ClientScript.RegisterStartupScript(this.GetType(), "PageScript", "<script language='javascript'>alert('Error importing: " + HttpUtility.JavaScriptStringEncode(ex.Message) + "');</script>");
+        }
+        finally
+        {
+            if (File.Exists(FilePath))
+            {
 
+                File.Delete(FilePath);
+            }
+            if (File.Exists(path))
+            {
+
+                File.Delete(path);
+            }
         }
 
     }

@@ -32,7 +32,7 @@ public partial class management_icexmargin : System.Web.UI.Page
     public string[] InputType1 = new string[20];
     public string[] InputValue1 = new string[20];
     DataTable dt1 = new DataTable();
-    public static string path, path1, FileName, s, pathHolding, pathRemat, time, cannotParse;
+    public string path, path1, FileName, s, pathHolding, pathRemat, time, cannotParse;
     protected void Page_Load(object sender, EventArgs e)
     {
 
@@ -40,6 +40,7 @@ public partial class management_icexmargin : System.Web.UI.Page
     }
     protected void BtnSave_Click(object sender, EventArgs e)
     {
+        string FilePath = "";
         try
         {
 
@@ -59,11 +60,16 @@ public partial class management_icexmargin : System.Web.UI.Page
                
 
 
+                if (Path.GetExtension(ICEXMarginSelectFile.FileName).ToLower() != ".csv")
+                {
+                    Page.ClientScript.RegisterStartupScript(this.GetType(), "PageScript", "<script language='javascript'>alert('Selected File Must Be A CSV File!');</script>");
+                    return;
+                }
                 TransctionDescription TransDesc = new TransctionDescription();
                 string FullPathDESCRIPTOR = Path.GetFullPath(ICEXMarginSelectFile.PostedFile.FileName);
-                FileName = Path.GetFileName(ICEXMarginSelectFile.PostedFile.FileName);
+                FileName = Guid.NewGuid().ToString("N") + Path.GetExtension(ICEXMarginSelectFile.PostedFile.FileName);
 
-                string FilePath = Server.MapPath(ConfigurationManager.AppSettings["SaveCSV"].ToString() + FileName);
+                FilePath = Server.MapPath(ConfigurationManager.AppSettings["SaveCSV"].ToString() + FileName);
                 ICEXMarginSelectFile.PostedFile.SaveAs(FilePath);
 
                 FileInfo FIDESCRIPTOR = new FileInfo(FilePath);
@@ -105,22 +111,25 @@ public partial class management_icexmargin : System.Web.UI.Page
                 #endregion SP_INSUP_ICEXMARGIN
 
                 Page.ClientScript.RegisterStartupScript(this.GetType(), "PageScript", "<script language='javascript'>alert('Import Successfully!');</script>");
-                if (File.Exists(FilePath))
-                {
-
-                    File.Delete(FilePath);
-                }
-                if (File.Exists(path))
-                {
-
-                    File.Delete(path);
-                }
             }
 
         }
         catch (Exception ex)
         {
+            Page.ClientScript.RegisterStartupScript(this.GetType(), "PageScript", "<script language='javascript'>alert('Error importing: " + HttpUtility.JavaScriptStringEncode(ex.Message) + "');</script>");
+        }
+        finally
+        {
+            if (File.Exists(FilePath))
+            {
 
+                File.Delete(FilePath);
+            }
+            if (File.Exists(path))
+            {
+
+                File.Delete(path);
+            }
         }
 
     }

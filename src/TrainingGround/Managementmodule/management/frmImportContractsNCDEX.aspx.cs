@@ -15,12 +15,12 @@ public partial class management_frmImportContractsNCDEX : System.Web.UI.Page
     public string[] InputName = new string[20];
     public string[] InputType = new string[20];
     public string[] InputValue = new string[20];
-    static string path;
-    static string path1;
-    static string FileName;
-    static string s;
-    static string time;
-    static string cannotParse;
+    string path;
+    string path1;
+    string FileName;
+    string s;
+    string time;
+    string cannotParse;
     DataTable dt1 = new DataTable();
     protected void Page_Load(object sender, EventArgs e)
     {
@@ -31,6 +31,7 @@ public partial class management_frmImportContractsNCDEX : System.Web.UI.Page
     }
     protected void BtnSave_Click(object sender, EventArgs e)
     {
+        string Fpath = "";
         try
         {
 
@@ -42,9 +43,14 @@ public partial class management_frmImportContractsNCDEX : System.Web.UI.Page
                 s = string.Empty;
                 time = string.Empty;
                 cannotParse = string.Empty;
+                if (Path.GetExtension(NCDEXSelectFile.FileName).ToLower() != ".csv")
+                {
+                    Page.ClientScript.RegisterStartupScript(GetType(), "PageScript", "<script language='javascript'>alert('Selected File Must Be A CSV File!');</script>");
+                    return;
+                }
                 Path.GetFullPath(NCDEXSelectFile.PostedFile.FileName);
-                FileName = Path.GetFileName(NCDEXSelectFile.PostedFile.FileName);
-                string Fpath = Server.MapPath(ConfigurationManager.AppSettings["SaveCSV"].ToString() + FileName);
+                FileName = Guid.NewGuid().ToString("N") + Path.GetExtension(NCDEXSelectFile.PostedFile.FileName);
+                Fpath = Server.MapPath(ConfigurationManager.AppSettings["SaveCSV"].ToString() + FileName);
                 NCDEXSelectFile.PostedFile.SaveAs(Fpath);
                 FileInfo FL = new FileInfo(Fpath);
                 path = Path.Combine(ConfigurationManager.AppSettings["SaveCSVsql"], FileName);
@@ -64,14 +70,6 @@ public partial class management_frmImportContractsNCDEX : System.Web.UI.Page
                 InputValue[3] = System.Web.HttpContext.Current.Session["ExchangeSegmentID"].ToString().Trim();
                 DataSet DS = SQLProcedures.SelectProcedureArr("SP_INSUP_NCDEXContractsCSV", InputName, InputType, InputValue);
                 Page.ClientScript.RegisterStartupScript(GetType(), "PageScript", "<script language='javascript'>alert('Import Successfully');</script>");
-                if (System.IO.File.Exists(Fpath))
-                {
-                    System.IO.File.Delete(Fpath);
-                }
-                if (System.IO.File.Exists(path))
-                {
-                    System.IO.File.Delete(path);
-                }
             }
             else
             {
@@ -79,8 +77,20 @@ public partial class management_frmImportContractsNCDEX : System.Web.UI.Page
             }
 
         }
-        catch (Exception)
+        catch (Exception ex)
         {
+            Page.ClientScript.RegisterStartupScript(GetType(), "PageScript", "<script language='javascript'>alert('Error importing: " + HttpUtility.JavaScriptStringEncode(ex.Message) + "');</script>");
+        }
+        finally
+        {
+            if (System.IO.File.Exists(Fpath))
+            {
+                System.IO.File.Delete(Fpath);
+            }
+            if (System.IO.File.Exists(path))
+            {
+                System.IO.File.Delete(path);
+            }
         }
     }
     public void ClearArray()
