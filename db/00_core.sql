@@ -9,7 +9,7 @@ create table tbl_master_finyear (finyear_id serial primary key, finyear_code var
 create table tbl_master_branch (branch_id serial primary key, branch_code varchar(20), branch_description varchar(100), branch_parentid int default 0);
 create table tbl_master_contact (cnt_id serial primary key, cnt_internalid varchar(10), cnt_firstname varchar(50), cnt_middlename varchar(50),
   cnt_lastname varchar(50), cnt_shortname varchar(50), cnt_ucc varchar(20), cnt_branchid int, cnt_contacttype varchar(10));
-create table tbl_master_user (user_id serial primary key, user_name varchar(50), user_loginid varchar(50), user_password varchar(50),
+create table tbl_master_user (user_id serial primary key, user_name varchar(50), user_loginid varchar(50), user_password varchar(100),
   user_contactid varchar(10), user_branchid int, user_entryprofiletype varchar(5));
 create table tbl_trans_lastsegment (ls_id serial primary key, ls_userid int, ls_lastsegment int, ls_lastcompany varchar(10), ls_lastfinyear varchar(9));
 create table tbl_trans_menu (mnu_id serial primary key, mnu_menuname varchar(100), mnu_menulink varchar(200), mnu_segmentid int);
@@ -39,8 +39,9 @@ insert into tbl_master_finyear (finyear_code, finyear_startdate, finyear_enddate
 insert into tbl_master_branch (branch_code, branch_description) values ('HO', 'Head Office');
 insert into tbl_master_contact (cnt_internalid, cnt_firstname, cnt_lastname, cnt_shortname, cnt_branchid, cnt_contacttype)
   values ('EMA0000001', 'Admin', 'User', 'ADMIN', 1, 'EM');
+-- user_password: "<salt>:<hash>" (Base64), the PBKDF2-HMAC-SHA1 (10000 rounds) of the password; this one is "admin".
 insert into tbl_master_user (user_name, user_loginid, user_password, user_contactid, user_branchid, user_entryprofiletype)
-  values ('Admin User', 'admin', 'admin', 'EMA0000001', 1, 'F');
+  values ('Admin User', 'admin', 'keYl5V87WwWkfAuGybokrQ==:W68NIlcj7QJJzPB69Jgg8FVSRfQ=', 'EMA0000001', 1, 'F');
 -- The menu: one row for each segment a page works in; a null segment: any.
 insert into tbl_trans_menu (mnu_menuname, mnu_menulink, mnu_segmentid) select m, l, unnest(s) from (values
   ('MCX Margin Import', '/management/mis/MCXMargin.aspx', array[7]),

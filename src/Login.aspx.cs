@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Security.Cryptography;
 using System.Web.UI;
 
 // The start: checks the user in tbl_master_user, fills the Session keys the pages read for the chosen segment,
@@ -20,9 +21,9 @@ public partial class Login : Page
 
     protected void btnLogin_Click(object sender, EventArgs e)
     {
-        DataTable user = oDBEngine.GetDataTable("tbl_master_user", "user_id,user_name,user_branchid,user_entryprofiletype",
-            "user_loginId='" + txtUser.Text.Replace("'", "''") + "' and user_password='" + txtPassword.Text.Replace("'", "''") + "'");
-        if (user.Rows.Count == 0)
+        DataTable user = oDBEngine.GetDataTable("tbl_master_user", "user_id,user_name,user_branchid,user_entryprofiletype,user_password",
+            "user_loginId='" + txtUser.Text.Replace("'", "''") + "'");
+        if (user.Rows.Count == 0 || !PasswordMatches(txtPassword.Text, user.Rows[0]["user_password"].ToString()))
         {
             lblMessage.Text = "Invalid User Name or Password!";
             return;
@@ -33,8 +34,14 @@ public partial class Login : Page
         string company = cmp["cmp_internalid"].ToString();
         DataRow fy = oDBEngine.GetDataTable("tbl_master_finyear", "finyear_code,finyear_startdate,finyear_enddate",
             "getdate() between finyear_startdate and finyear_enddate").Rows[0];
-        DataRow seg = oDBEngine.GetDataTable("(select exch_internalid, exch_membershiptype, exch_tmcode, isnull((select exh_shortName from tbl_master_Exchange where exh_cntId=exch_exchId)+'-'+exch_segmentId,exch_membershiptype) as Segment from tbl_master_companyExchange where exch_compId='" + company + "') as D",
-            "*", "Segment in (select seg_name from tbl_master_segment where seg_id=" + Convert.ToInt32(segment) + ")").Rows[0];
+        DataTable segs = oDBEngine.GetDataTable("(select exch_internalid, exch_membershiptype, exch_tmcode, isnull((select exh_shortName from tbl_master_Exchange where exh_cntId=exch_exchId)+'-'+exch_segmentId,exch_membershiptype) as Segment from tbl_master_companyExchange where exch_compId='" + company + "') as D",
+            "*", "Segment in (select seg_name from tbl_master_segment where seg_id=" + Convert.ToInt32(segment) + ")");
+        if (segs.Rows.Count == 0)
+        {
+            lblMessage.Text = "The company has no exchange for this segment!";
+            return;
+        }
+        DataRow seg = segs.Rows[0];
         string membership = seg["exch_membershiptype"].ToString();
         Session["userid"] = Session["UserID"] = userid;
         Session["LastCompany"] = company;
@@ -59,5 +66,13 @@ public partial class Login : Page
         rptMenu.DataBind();
         pnlLogin.Visible = false;
         pnlMenu.Visible = true;
+    }
+
+    // user_password holds "<salt>:<hash>" in Base64: the PBKDF2 (HMAC-SHA1, 10000 rounds, 20 bytes) of the password with the salt.
+    static bool PasswordMatches(string password, string stored)
+    {
+        string[] parts = stored.Split(':');
+        if (parts.Length != 2) return false;
+        return Convert.ToBase64String(new Rfc2898DeriveBytes(password, Convert.FromBase64String(parts[0]), 10000).GetBytes(20)) == parts[1];
     }
 }

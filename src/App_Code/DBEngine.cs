@@ -127,9 +127,10 @@ public class DBEngine
     {
         System.Web.SessionState.HttpSessionState session = HttpContext.Current.Session;
         DataTable dt = new DataTable();
+        string page = Path.GetFileName(new Uri(pageUrl).AbsolutePath).Replace("'", "''").Replace("\\", "\\\\").Replace("%", "\\%").Replace("_", "\\_").Replace("[", "\\[");
         if (session["userid"] != null)
             dt = GetDataTable("tbl_trans_access inner join tbl_trans_menu on mnu_id=acc_menuId", "acc_access",
-                "acc_userId=" + Convert.ToInt32(session["userid"]) + " and mnu_menuLink like '%" + Path.GetFileName(new Uri(pageUrl).AbsolutePath).Replace("'", "''") + "%'");
+                "acc_userId=" + Convert.ToInt32(session["userid"]) + " and (mnu_menuLink like '%/" + page + "' escape '\\' or mnu_menuLink like '%/" + page + "?%' escape '\\')");
         session["PageAccess"] = dt.Rows.Count > 0 ? dt.Rows[0][0].ToString().Trim() : "";
     }
 

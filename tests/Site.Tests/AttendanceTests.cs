@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -65,6 +66,27 @@ public class AttendanceTests
         var days = Days(Show("28-04-2025", "03-05-2025").Html);
         Assert.Equal(new[] { "28 Apr 2025", "29 Apr 2025", "30 Apr 2025", "01 May 2025", "02 May 2025", "03 May 2025" }, days.Select(d => d.Date));
         Assert.Equal(new[] { "P", "P", "P", "P", "P", "WO" }, days.Select(d => d.Status));
+    }
+
+    [Fact]
+    public void ShowsARangeAcrossAYearFromAndToMonthsWithoutARow()
+    {
+        Month(2025, 12); Month(2026, 1);
+        Db.Exec($"delete from tbl_trans_attendance where atd_cntid='{Emp}' and atd_year*100+atd_month in (202511, 202602)");
+        Assert.Equal(Enumerable.Range(0, 67).Select(i => new DateTime(2025, 11, 28).AddDays(i).ToString("dd MMM yyyy", CultureInfo.InvariantCulture)),
+            Days(Show("28-11-2025", "02-02-2026").Html).Select(d => d.Date));
+    }
+
+    [Fact]
+    public void ShowsTheDefaultScheduleToAnEmployeeWithoutOne()
+    {
+        Month(2025, 9);
+        Db.Exec("insert into tbl_master_holiday (hol_name, hol_dateofholiday) values ('Test', '2025-09-03');"
+            + "insert into tbl_master_holiday_workingschdule (holw_hol_id, holw_workid) select max(hol_id), 1 from tbl_master_holiday;"
+            + $"insert into tbl_trans_leaveapplication (la_cntid, la_apptype, la_startdateapr, la_enddateapr, la_joindatetime, la_consideration, la_appstatus) values ('{Emp}', 'CL', '2025-09-01', '2025-09-02', '2025-09-04', 'L', 'AP');"
+            + $"update tbl_trans_employeectc set emp_workinghours=null where emp_cntid='{Emp}'");
+        try { Assert.Equal(new[] { "CL", "PH", "P", "P" }, Days(Show("02-09-2025", "05-09-2025").Html).Select(d => d.Status)); }
+        finally { Db.Exec($"update tbl_trans_employeectc set emp_workinghours=1 where emp_cntid='{Emp}'"); }
     }
 
     [Fact]

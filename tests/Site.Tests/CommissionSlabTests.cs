@@ -20,7 +20,7 @@ public class CommissionSlabTests
         string code = NewCode();
         var web = Web.SignIn("NSE-CM");
         Assert.Contains("Page_Load();", web.Get(Page + "?id=ADD"));
-        web.Post(new() { ["txtslabcode"] = code, ["txtmax"] = "1000", ["txtrate"] = "2.5", ["txtNote"] = "set" }, "btnSave");
+        web.Post(new() { ["txtslabcode"] = code, ["txtmax"] = "1,000", ["txtrate"] = "2.5", ["txtNote"] = "set" }, "btnSave");
         Assert.Contains("MessageAlert('1','B','S')", web.Html);
         var form = Web.Fields(web.Html);
         Assert.Equal(("1000.01", "999999999999"), (form["txtmin"], form["txtmax"]));
@@ -62,7 +62,7 @@ public class CommissionSlabTests
         Insert(code, "1000.01", "999999999999");
         var web = Web.SignIn("NSE-CM");
         web.Get(Page + "?id=" + first);
-        web.Post(new() { ["txtmax"] = "1500" }, "btnSave");
+        web.Post(new() { ["txtmax"] = "1,500" }, "btnSave");
         Assert.Equal("0.01-1500.00,1500.01-999999999999.00", Ranges(code));
     }
 

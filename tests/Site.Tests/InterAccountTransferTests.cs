@@ -60,6 +60,8 @@ public class InterAccountTransferTests
         Add(web, zero, Account("None", 0).hidden, "10");
         Assert.Contains("s[\"cpEntryNotAllow\"]=\"Can Not Transfer 0 balance\"", web.Html);
         Assert.Equal(0, Rows(web));
+        Assert.Contains("Narration_Off()</script>", web.Get(Page + "?id=1")); // opened with an id
+        Assert.Contains("SignOff();", new Web().Get(Page)); // signed out
     }
 
     [Fact]

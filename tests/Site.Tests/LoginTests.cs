@@ -30,6 +30,10 @@ public class LoginTests
         var web = Web.SignIn("NSE-CM", "wrong");
         Assert.Contains("Invalid User Name or Password!", web.Html);
         Assert.DoesNotContain("Welcome", web.Html);
+        Assert.NotEqual("admin", Db.Scalar("select user_password from tbl_master_user where user_loginid = 'admin'")); // not kept in plain text
+        Db.Exec("insert into tbl_master_segment values (99, 'NO-EXCH')"); // a segment the company has no exchange row for
+        try { Assert.Contains("The company has no exchange for this segment!", Web.SignIn("NO-EXCH").Html); }
+        finally { Db.Exec("delete from tbl_master_segment where seg_id = 99"); }
     }
 
     [Fact]

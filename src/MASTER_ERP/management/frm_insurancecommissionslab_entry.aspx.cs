@@ -136,7 +136,7 @@ public partial class management_frm_insurancecommissionslab_entry : System.Web.U
             fieldrange = " InsCommissionSlab_MaxAmount";
             maxvalue = "999999999999";
             nextrecord = "InsCommissionSlab_MinAmount";
-            string updatequery = fieldrange +"="+ txtmax.Text;
+            string updatequery = fieldrange +"="+ SqlNumber(txtmax.Text);
             if (txtfixedamt.Text != "")
             {
                 updatequery = updatequery + ",InsCommissionSlab_FixedAmount=" + SqlNumber(txtfixedamt.Text);
@@ -232,7 +232,7 @@ public partial class management_frm_insurancecommissionslab_entry : System.Web.U
         cmd.Parameters.AddWithValue("@InsCommissionSlab_Code", txtslabcode.Text.ToString());
         cmd.Parameters.AddWithValue("@InsCommissionSlab_Type", ddltype.SelectedItem.Value);
         cmd.Parameters.AddWithValue("@InsCommissionSlab_MinAmount", txtmin.Text.ToString());
-        cmd.Parameters.AddWithValue("@InsCommissionSlab_MaxAmount", txtmax.Text.ToString());
+        cmd.Parameters.AddWithValue("@InsCommissionSlab_MaxAmount", Convert.ToDecimal(txtmax.Text.ToString()));
         cmd.Parameters.AddWithValue("@InsCommissionSlab_MinPPT", txtmint.Text);
         cmd.Parameters.AddWithValue("@InsCommissionSlab_MaxPPT", txtmaxt.Text);
         if (txtORC.Text == "")
@@ -271,8 +271,8 @@ public partial class management_frm_insurancecommissionslab_entry : System.Web.U
             cmd.Parameters.AddWithValue("@EntryType", "Edit");
         }
         cmd.Parameters.Add(param);
-        cmd.ExecuteNonQuery();
-        con.Close();
+        try { cmd.ExecuteNonQuery(); }
+        finally { con.Close(); }
 
         string addper = "";
         if (txtmax.Text != "999999999999")

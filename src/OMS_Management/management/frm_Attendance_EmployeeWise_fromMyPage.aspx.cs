@@ -97,7 +97,7 @@ public partial class management_frm_Attendance_EmployeeWise_fromMyPage : System.
             string query = "";
             for (int year = DateTime.Parse(cmbFromdate.Value.ToString()).Year; year <= DateTime.Parse(cmbDate.Value.ToString()).Year; year++)
             {
-                if (DateTime.Parse(cmbFromdate.Value.ToString()).Month - DateTime.Parse(cmbDate.Value.ToString()).Month == 0)
+                if (DateTime.Parse(cmbFromdate.Value.ToString()).Month - DateTime.Parse(cmbDate.Value.ToString()).Month == 0 && DateTime.Parse(cmbFromdate.Value.ToString()).Year == DateTime.Parse(cmbDate.Value.ToString()).Year)
                 {
                     int @Month = DateTime.Parse(cmbFromdate.Value.ToString()).Month;
                     for (int day = DateTime.Parse(cmbFromdate.Value.ToString()).Day; day <= DateTime.Parse(cmbDate.Value.ToString()).Day; day++)
@@ -114,9 +114,9 @@ public partial class management_frm_Attendance_EmployeeWise_fromMyPage : System.
                 }
                 else
                 {
-                    for (int Month = DateTime.Parse(cmbFromdate.Value.ToString()).Month; Month <= DateTime.Parse(cmbDate.Value.ToString()).Month; Month++)
+                    for (int Month = (year == DateTime.Parse(cmbFromdate.Value.ToString()).Year ? DateTime.Parse(cmbFromdate.Value.ToString()).Month : 1); Month <= (year == DateTime.Parse(cmbDate.Value.ToString()).Year ? DateTime.Parse(cmbDate.Value.ToString()).Month : 12); Month++)
                     {
-                        if (Month == DateTime.Parse(cmbFromdate.Value.ToString()).Month)
+                        if (Month == DateTime.Parse(cmbFromdate.Value.ToString()).Month && year == DateTime.Parse(cmbFromdate.Value.ToString()).Year)
                         {
                             int xLastDay_f = DateTime.Parse(cmbFromdate.Value.ToString()).AddDays(-DateTime.Parse(cmbFromdate.Value.ToString()).Day + 1).AddMonths(1).AddDays(-1).Day;
                             for (int day = DateTime.Parse(cmbFromdate.Value.ToString()).Day; day <= xLastDay_f; day++)
@@ -131,9 +131,9 @@ public partial class management_frm_Attendance_EmployeeWise_fromMyPage : System.
                                 }
                             }
                         }
-                        else if (Month < DateTime.Parse(cmbDate.Value.ToString()).Month)
+                        else if (Month < DateTime.Parse(cmbDate.Value.ToString()).Month || year < DateTime.Parse(cmbDate.Value.ToString()).Year)
                         {
-                            DateTime startDTgg = DateTime.Parse("1/" + Month.ToString() + "/" + year.ToString());
+                            DateTime startDTgg = DateTime.Parse(Month.ToString() + "/1/" + year.ToString());
                             DateTime endDTgg = startDTgg.AddMonths(1);
                             DateTime isUptoDTgg = endDTgg.AddDays(-1);
                             int LastDay_f = isUptoDTgg.Day;
@@ -155,7 +155,8 @@ public partial class management_frm_Attendance_EmployeeWise_fromMyPage : System.
             
             SqlConnection myConnection;
             myConnection = new SqlConnection(System.Configuration.ConfigurationSettings.AppSettings["DBConnectionDefault"]);
-            AttendanceRelatedData(myConnection);
+            using (myConnection)
+                AttendanceRelatedData(myConnection);
 
             if (query != "")
             {
@@ -313,11 +314,13 @@ public partial class management_frm_Attendance_EmployeeWise_fromMyPage : System.
     {
         DataTable NewTable = dt.Clone();
 
-        for (int x = 0; x < dt.Rows.Count - 1; x++)
+        for (int x = -1; x < dt.Rows.Count; x++)
         {
-            if (DateTime.Parse(dt.Rows[x]["date"].ToString()).AddDays(1) != DateTime.Parse(dt.Rows[x + 1]["date"].ToString()))
+            DateTime fromDay = x < 0 ? DateTime.Parse(cmbFromdate.Value.ToString()).Date.AddDays(-1) : DateTime.Parse(dt.Rows[x]["date"].ToString());
+            DateTime toDay = x + 1 < dt.Rows.Count ? DateTime.Parse(dt.Rows[x + 1]["date"].ToString()) : DateTime.Parse(cmbDate.Value.ToString()).Date.AddDays(1);
+            if (fromDay.AddDays(1) != toDay)
             {
-                for (DateTime y = DateTime.Parse(dt.Rows[x]["date"].ToString()).AddDays(1); y < DateTime.Parse(dt.Rows[x + 1]["date"].ToString()); y = y.AddDays(1))
+                for (DateTime y = fromDay.AddDays(1); y < toDay; y = y.AddDays(1))
                 {
                     DataRow dr = NewTable.NewRow();
                     dr["date"] = Oconverter.ArrangeDate1(y.ToString()).Substring(0, 12);
@@ -407,7 +410,7 @@ public partial class management_frm_Attendance_EmployeeWise_fromMyPage : System.
             endno = statrNo + 1;
 
 
-            string filterExpresion = " atd_Month='" + DateTime.Parse(lbl.Text).Month.ToString() + "'";
+            string filterExpresion = " atd_Month='" + DateTime.Parse(lbl.Text).Month.ToString() + "' and atd_year='" + DateTime.Parse(lbl.Text).Year.ToString() + "'";
 
 
             DataRow[] dr = DT_Attendance.Select(filterExpresion);//if exists
@@ -469,7 +472,7 @@ public partial class management_frm_Attendance_EmployeeWise_fromMyPage : System.
                     }
                     else
                     {
-                        filterExpresion = " holw_workId=" + drEmp[0]["workingID"].ToString().Trim() + " and hol_DateOfHoliday='" + lbl.Text + "'";
+                        filterExpresion = " holw_workId=" + drWORK[0]["wor_id"].ToString().Trim() + " and hol_DateOfHoliday='" + lbl.Text + "'";
                        
                         DataRow[] valueH = DT_Holiday.Select(filterExpresion);
                         if (valueH.Length > 0)//leavePart
@@ -675,7 +678,7 @@ public partial class management_frm_Attendance_EmployeeWise_fromMyPage : System.
                 }
                 else
                 {
-                    filterExpresion = " holw_workId=" + drEmp[0]["workingID"].ToString().Trim() + " and hol_DateOfHoliday='" + lbl.Text + "'";
+                    filterExpresion = " holw_workId=" + drWORK[0]["wor_id"].ToString().Trim() + " and hol_DateOfHoliday='" + lbl.Text + "'";
                    
                     
                     DataRow[] valueH = DT_Holiday.Select(filterExpresion);

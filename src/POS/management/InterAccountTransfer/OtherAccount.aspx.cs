@@ -221,7 +221,7 @@ public partial class management_InterAccountTransfer_OtherAccount : System.Web.U
         Grid.DataBind();
     }
     private static int ReptID, ID;
-    private static string ForJournalDate;
+    private string ForJournalDate;
     private string JournalEntryID;
     private int NoofRowsAffected;
     private string CurrentSegment;
@@ -254,6 +254,7 @@ public partial class management_InterAccountTransfer_OtherAccount : System.Web.U
         if (HttpContext.Current.Session["userid"] == null)
         {
             Page.ClientScript.RegisterStartupScript(GetType(), "SighOff", "<script>SignOff();</script>");
+            return;
         }
 
         String[] SegmentName = oDBEngine.GetFieldValue1("tbl_master_segment", "Seg_Name", "Seg_id=" + HttpContext.Current.Session["userlastsegment"], 1);
@@ -305,6 +306,8 @@ public partial class management_InterAccountTransfer_OtherAccount : System.Web.U
                 dtReport.Clear();
                 ReptID = 0;
                 ID = 0;
+                ViewState["WhichSegment"] = PCurrentSegment;
+                hdnSegmentid.Value = PCurrentSegment;
                 Page.ClientScript.RegisterStartupScript(this.GetType(), "JSc", "<script language='javascript'>Narration_Off()</script>");
             }
             else
