@@ -8,7 +8,6 @@ using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 using System.IO;
-using BusinessLogicLayer;
 using Microsoft.SqlServer.Server;
 using System.Data.SqlClient;
 using System.Configuration;
@@ -52,25 +51,21 @@ public partial class management_MCXMargin : System.Web.UI.Page
                     Page.ClientScript.RegisterStartupScript(this.GetType(), "PageScript", "<script language='javascript'>alert('Selected File Must Be A CSV File!');</script>");
                     return;
                 }
-                TransctionDescription TransDesc = new TransctionDescription();
                 string FullPathDESCRIPTOR = Path.GetFullPath(MCXMarginSelectFile.PostedFile.FileName);
                 FileName = Guid.NewGuid().ToString("N") + Path.GetExtension(MCXMarginSelectFile.PostedFile.FileName);
 
                 FilePath = Server.MapPath(ConfigurationManager.AppSettings["SaveCSV"].ToString() + FileName);
                 MCXMarginSelectFile.PostedFile.SaveAs(FilePath);
 
-                FileInfo FIDESCRIPTOR = new FileInfo(FilePath);
-
                 path = System.IO.Path.Combine(ConfigurationManager.AppSettings["SaveCSVsql"], FileName);
 
                 FIICXCSV = new FileInfo(FilePath);
                 File.Copy(FilePath, path, true);
 
-                #region SP_INSUP_ICEXMARGIN
+                #region SP_INSUP_NSELMARGIN
 
 
                 ClearArray();
-                DBEngine oDBEngine1 = new DBEngine(System.Configuration.ConfigurationSettings.AppSettings["DBConnectionDefault"]);
 
 
                 InputName[0] = "Module";
@@ -90,12 +85,12 @@ public partial class management_MCXMargin : System.Web.UI.Page
                 InputValue[3] = System.Web.HttpContext.Current.Session["LastCompany"].ToString().Trim();
                 InputValue[2] = System.Web.HttpContext.Current.Session["usersegid"].ToString();
                 InputValue[4] = Session["userid"].ToString();
-                int size = SQLProcedures.SelectProcedureArr("[SP_INSUP_NSELMARGIN]", InputName, InputType, InputValue);
+                SQLProcedures.SelectProcedureArr("[SP_INSUP_NSELMARGIN]", InputName, InputType, InputValue);
 
 
 
 
-                #endregion SP_INSUP_ICEXMARGIN
+                #endregion SP_INSUP_NSELMARGIN
 
                 Page.ClientScript.RegisterStartupScript(this.GetType(), "PageScript", "<script language='javascript'>alert('Import Successfully!');</script>");
             }

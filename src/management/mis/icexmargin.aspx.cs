@@ -8,7 +8,6 @@ using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 using System.IO;
-using BusinessLogicLayer;
 using Microsoft.SqlServer.Server;
 using System.Data.SqlClient;
 using DataAccessLayer;
@@ -65,14 +64,11 @@ public partial class management_icexmargin : System.Web.UI.Page
                     Page.ClientScript.RegisterStartupScript(this.GetType(), "PageScript", "<script language='javascript'>alert('Selected File Must Be A CSV File!');</script>");
                     return;
                 }
-                TransctionDescription TransDesc = new TransctionDescription();
                 string FullPathDESCRIPTOR = Path.GetFullPath(ICEXMarginSelectFile.PostedFile.FileName);
                 FileName = Guid.NewGuid().ToString("N") + Path.GetExtension(ICEXMarginSelectFile.PostedFile.FileName);
 
                 FilePath = Server.MapPath(ConfigurationManager.AppSettings["SaveCSV"].ToString() + FileName);
                 ICEXMarginSelectFile.PostedFile.SaveAs(FilePath);
-
-                FileInfo FIDESCRIPTOR = new FileInfo(FilePath);
 
                 path = System.IO.Path.Combine(ConfigurationManager.AppSettings["SaveCSVsql"], FileName);
 
@@ -83,7 +79,6 @@ public partial class management_icexmargin : System.Web.UI.Page
 
 
                 ClearArray();
-                DBEngine oDBEngine1 = new DBEngine(System.Configuration.ConfigurationSettings.AppSettings["DBConnectionDefault"]);
 
 
                 InputName[0] = "Module";
@@ -103,7 +98,7 @@ public partial class management_icexmargin : System.Web.UI.Page
                 InputValue[3] = System.Web.HttpContext.Current.Session["LastCompany"].ToString().Trim();
                 InputValue[2] = System.Web.HttpContext.Current.Session["usersegid"].ToString();
                 InputValue[4] = Session["userid"].ToString();
-                int size = SQLProcedures.SelectProcedureArr("SP_INSUP_ICEXMARGIN", InputName, InputType, InputValue);
+                SQLProcedures.SelectProcedureArr("SP_INSUP_ICEXMARGIN", InputName, InputType, InputValue);
 
 
 
