@@ -52,7 +52,6 @@ public partial class management_frmImportContractsNCDEX : System.Web.UI.Page
                 FileName = Guid.NewGuid().ToString("N") + Path.GetExtension(NCDEXSelectFile.PostedFile.FileName);
                 Fpath = Server.MapPath(ConfigurationManager.AppSettings["SaveCSV"].ToString() + FileName);
                 NCDEXSelectFile.PostedFile.SaveAs(Fpath);
-                FileInfo FL = new FileInfo(Fpath);
                 path = Path.Combine(ConfigurationManager.AppSettings["SaveCSVsql"], FileName);
                 File.Copy(Fpath, path, true);
                 ClearArray();
@@ -68,7 +67,7 @@ public partial class management_frmImportContractsNCDEX : System.Web.UI.Page
                 InputValue[1] = path.ToString().Trim();
                 InputValue[2] = Session["userid"].ToString();
                 InputValue[3] = System.Web.HttpContext.Current.Session["ExchangeSegmentID"].ToString().Trim();
-                DataSet DS = SQLProcedures.SelectProcedureArr("SP_INSUP_NCDEXContractsCSV", InputName, InputType, InputValue);
+                SQLProcedures.SelectProcedureArr("SP_INSUP_NCDEXContractsCSV", InputName, InputType, InputValue);
                 Page.ClientScript.RegisterStartupScript(GetType(), "PageScript", "<script language='javascript'>alert('Import Successfully');</script>");
             }
             else

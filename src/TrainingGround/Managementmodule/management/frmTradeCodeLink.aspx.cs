@@ -109,7 +109,6 @@ public partial class management_frmTradeCodeLink : System.Web.UI.Page
         }
         else if (Data[0] == "SaveNew")
         {
-            string id = cmbCompSeg.SelectedItem.Value;
             DataTable DT = oDBEngine.GetDataTable("tbl_master_companyexchange", "exch_compID", "exch_internalid='" + Quote(cmbCompSeg.SelectedItem.Value) + "'");
             if (DT.Rows.Count > 0)
                 oDBEngine.InsurtFieldValue("Config_TradeCodeLink", " TradeCodeLink_CompanyID,TradeCodeLink_SegmentID,TradeCodeLink_CustomerID,TradeCodeLink_BrokerID,TradeCodeLink_OtherCompanyID,TradeCodeLink_OtherSegmentID,TradeCodeLink_OtherCustomerID,TradeCodeLink_CreateUser,TradeCodeLink_CreateDateTime ", " '" + HttpContext.Current.Session["LastCompany"] + "','" + HttpContext.Current.Session["usersegid"].ToString() + "','" + Quote(txtTarget_hidden.Value) + "','" + Quote(txtBroker_hidden.Value) + "','" + DT.Rows[0]["exch_compID"].ToString().Trim() + "','" + Quote(cmbCompSeg.SelectedItem.Value) + "','" + Quote(txtSource_hidden.Value) + "','" + Session["userid"].ToString() + "','" + System.DateTime.Now.ToString() + "'");
@@ -117,7 +116,6 @@ public partial class management_frmTradeCodeLink : System.Web.UI.Page
         }
         else if (Data[0] == "SaveOld")
         {
-            string id = cmbCompSeg.SelectedItem.Value;
             DataTable DT = oDBEngine.GetDataTable("tbl_master_companyexchange", "exch_compID", "exch_internalid='" + Quote(cmbCompSeg.SelectedItem.Value) + "'");
             if (DT.Rows.Count > 0)
                 oDBEngine.SetFieldValue("Config_TradeCodeLink", "TradeCodeLink_CustomerID='" + Quote(txtTarget_hidden.Value) + "',TradeCodeLink_BrokerID='" + Quote(txtBroker_hidden.Value) + "',TradeCodeLink_OtherCompanyID='" + DT.Rows[0]["exch_compID"].ToString().Trim() + "',TradeCodeLink_OtherSegmentID='" + Quote(cmbCompSeg.SelectedItem.Value) + "', TradeCodeLink_OtherCustomerID='" + Quote(txtSource_hidden.Value) + "' , TradeCodeLink_ModifyUser='" + Session["userid"].ToString() + "',TradeCodeLink_ModifyDateTime='" + System.DateTime.Now.ToString() + "'", " TradeCodeLink_ID='" + Quote(Data[1]) + "' ");
