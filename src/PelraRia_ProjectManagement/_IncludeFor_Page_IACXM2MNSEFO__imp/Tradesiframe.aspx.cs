@@ -8,13 +8,12 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 using System.Web.UI.HtmlControls;
-using ExportCSV.Classes;
 using System.Text;
 
 public partial class management_Tradesiframe : System.Web.UI.Page
 {
     Converter oconverter = new Converter();
-    #region SQL pARAMETERS
+    #region SQL Parameters
     public string[] InputName = new string[20];
     public string[] InputType = new string[20];
     public string[] InputValue = new string[20];
@@ -64,15 +63,11 @@ public partial class management_Tradesiframe : System.Web.UI.Page
                 string newFileName = Guid.NewGuid().ToString("N") + Path.GetExtension(OFDSelectFile.PostedFile.FileName);
                 UploadPath = Server.MapPath(System.Configuration.ConfigurationManager.AppSettings["SaveCSV"].ToString() + newFileName);
                 OFDSelectFile.PostedFile.SaveAs(UploadPath);
-                FileInfo oFile101 = new FileInfo(UploadPath);
                 UploadPath1 = System.Configuration.ConfigurationManager.AppSettings["SaveCSVsql"];
                 UploadPath1 = Path.Combine(UploadPath1, newFileName);
                 FFIXCSV = new FileInfo(UploadPath);
                 File.Copy(UploadPath, UploadPath1, true);
 
-                ClsSQLCSV Csv = new ClsSQLCSV();
-
-                DBEngine oDBEngine = new DBEngine(System.Configuration.ConfigurationSettings.AppSettings["DBConnectionDefault"]);
                 if (Session["userid"] != null)
                 {
 
@@ -222,7 +217,6 @@ public partial class management_Tradesiframe : System.Web.UI.Page
             stBuilder += "<tr style=\"background-color: lavender ;text-align:left\">";
             for (int i = 0, k = 0; i < ds.Tables[1].Rows.Count; i++)
             {
-                k = k + 1 - 1;
                 if (k >= 10)
                 {
                     stBuilder += "</tr>";
@@ -311,7 +305,6 @@ public partial class management_Tradesiframe : System.Web.UI.Page
             stBuilder += "<tr style=\"background-color: lavender ;text-align:left\">";
             for (int i = 0, k = 0; i < ds.Tables[3].Rows.Count; i++)
             {
-                k = k + 1 - 1;
                 if (k >= 10)
                 {
                     stBuilder += "</tr>";
@@ -377,7 +370,7 @@ public partial class management_Tradesiframe : System.Web.UI.Page
     }
 
     #endregion
-    #region Variables e.get.
+    #region Variables
     /// <summary>
     /// Clear previous input name, type and value entries before preparing
     /// the parameters of a stored procedure call

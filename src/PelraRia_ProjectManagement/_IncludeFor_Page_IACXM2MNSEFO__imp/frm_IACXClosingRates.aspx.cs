@@ -8,7 +8,6 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 using System.Web.UI.HtmlControls;
-using ExportCSV.Classes;
 using System.Data.SqlClient;
 public partial class management_frm_IACXClosingRates : System.Web.UI.Page
 {
@@ -57,10 +56,8 @@ public partial class management_frm_IACXClosingRates : System.Web.UI.Page
                 UploadPath = Server.MapPath(System.Configuration.ConfigurationManager.AppSettings["SaveCSV"].ToString() + newFileName);
                 OFDSelectFile.PostedFile.SaveAs(UploadPath);
 
-                FileInfo oFile101 = new FileInfo(UploadPath);
                 UploadPath1 = System.Configuration.ConfigurationManager.AppSettings["SaveCSVsql"];
                 UploadPath1 = Path.Combine(UploadPath1, newFileName);
-                FileInfo FFIXCSV = new FileInfo(UploadPath);
                 String[] InputParameter = new String[3];
                 File.Copy(UploadPath, UploadPath1, true);
 
