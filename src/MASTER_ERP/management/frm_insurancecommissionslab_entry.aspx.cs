@@ -51,8 +51,7 @@ public partial class management_frm_insurancecommissionslab_entry : System.Web.U
     {
         if (Request.QueryString["id"].ToString().Trim() != "ADD")
         {
-            DataTable DT = new DataTable();
-            DT = oDBEngine.GetDataTable(" [Master_InsCommissionSlab] ", " [InsCommissionSlab_Code],[InsCommissionSlab_Type],[InsCommissionSlab_MinAmount],[InsCommissionSlab_MaxAmount],[InsCommissionSlab_MinPPT],[InsCommissionSlab_MaxPPT],[InsCommissionSlab_Rate],[InsCommissionSlab_FixedAmount],InsCommissionSlab_Notes,InsCommissionSlab_ORC", " InsCommissionSlab_ID=" + SqlNumber(Request.QueryString["id"].ToString().Trim()));
+            DataTable DT = oDBEngine.GetDataTable(" [Master_InsCommissionSlab] ", " [InsCommissionSlab_Code],[InsCommissionSlab_Type],[InsCommissionSlab_MinAmount],[InsCommissionSlab_MaxAmount],[InsCommissionSlab_MinPPT],[InsCommissionSlab_MaxPPT],[InsCommissionSlab_Rate],[InsCommissionSlab_FixedAmount],InsCommissionSlab_Notes,InsCommissionSlab_ORC", " InsCommissionSlab_ID=" + SqlNumber(Request.QueryString["id"].ToString().Trim()));
             if (DT.Rows.Count > 0)
             {
                 txtslabcode.Text = DT.Rows[0]["InsCommissionSlab_Code"].ToString();
@@ -174,7 +173,7 @@ public partial class management_frm_insurancecommissionslab_entry : System.Web.U
 
             string[,] lastrecordarray = oDBEngine.GetFieldValue(" Master_InsCommissionSlab ", " cast(" + fieldrange + " as numeric(18,0))", " InsCommissionSlab_Code='" + SqlText(txtslabcode.Text) + "' and InsCommissionSlab_Type='" + SqlText(ddltype.Value) + "' and InsCommissionSlab_MinPPT=" + SqlNumber(txtmint.Text) + " and InsCommissionSlab_MaxPPT=" + SqlNumber(txtmaxt.Text), 1, " InsCommissionSlab_MinPPT,InsCommissionSlab_MinAmount,InsCommissionSlab_MaxAmount ");
             int recordCount = lastrecordarray.Length;
-            if (lastrecordarray[Convert.ToInt32(recordCount) - 1, 0] == maxvalue)
+            if (lastrecordarray[recordCount - 1, 0] == maxvalue)
             {
                 int deflag = 0;
                 string[,] list_record = oDBEngine.GetFieldValue(" Master_InsCommissionSlab ", fieldrange + ",InsCommissionSlab_ID", " InsCommissionSlab_Code='" + SqlText(txtslabcode.Text) + "' and InsCommissionSlab_ID > " + SqlNumber(Request.QueryString["id"].ToString().Trim()) + " and InsCommissionSlab_Type='" + SqlText(ddltype.Value) + "' and InsCommissionSlab_MinPPT=" + SqlNumber(txtmint.Text) + " and InsCommissionSlab_MaxPPT=" + SqlNumber(txtmaxt.Text), 2);
@@ -249,7 +248,7 @@ public partial class management_frm_insurancecommissionslab_entry : System.Web.U
         }
         else
         {
-            cmd.Parameters.AddWithValue("@InsCommissionSlab_FixedAmount", Convert.ToDecimal("0"));
+            cmd.Parameters.AddWithValue("@InsCommissionSlab_FixedAmount", 0m);
         }
         if (txtrate.Text != "")
         {
@@ -257,7 +256,7 @@ public partial class management_frm_insurancecommissionslab_entry : System.Web.U
         }
         else
         {
-            cmd.Parameters.AddWithValue("@InsCommissionSlab_Rate", Convert.ToDecimal("0"));
+            cmd.Parameters.AddWithValue("@InsCommissionSlab_Rate", 0m);
         }
 
         cmd.Parameters.AddWithValue("@InsCommissionSlab_CreateUser", Convert.ToInt32(HttpContext.Current.Session["userid"].ToString()));

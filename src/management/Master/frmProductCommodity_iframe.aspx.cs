@@ -146,18 +146,14 @@ public partial class management_frmProductCommodity_iframe : System.Web.UI.Page
     #region Fill Product Type
     public DataTable FetchProductType()
     {
-        DataTable DT = new DataTable();
-        DT = oDBEngine.GetDataTable("Master_ProductTypes", "LTRIM(Rtrim(ProductType_Name)) ProductTypeName,ProductType_ID ProductTypeID", "ProductType_ID in (" + Products_ID + ")");
-        return DT;
+        return oDBEngine.GetDataTable("Master_ProductTypes", "LTRIM(Rtrim(ProductType_Name)) ProductTypeName,ProductType_ID ProductTypeID", "ProductType_ID in (" + Products_ID + ")");
     }
     #endregion
 
     #region Fill Product SubType
     public DataTable FetchProductSubType(int ProductID)
     {
-        DataTable DT = new DataTable();
-        DT = oDBEngine.GetDataTable("Master_ProductSubTypes", "LTRIM(Rtrim(ProductSubType_Name)) ProductSubTypeName,ProductSubType_ID ProductSubTypeID", "ProductSubType_ApplicableType=" + ProductID);
-        return DT;
+        return oDBEngine.GetDataTable("Master_ProductSubTypes", "LTRIM(Rtrim(ProductSubType_Name)) ProductSubTypeName,ProductSubType_ID ProductSubTypeID", "ProductSubType_ApplicableType=" + ProductID);
     }
     #endregion
 
