@@ -167,15 +167,15 @@ public partial class management_InterAccountTransfer_OtherAccount : System.Web.U
     #endregion
     private void BindGrid(ASPxGridView Grid)
     {
-        TotalDebit = new decimal(0);
-        TotalCredit = new decimal(0);
+        TotalDebit = 0;
+        TotalCredit = 0;
         Grid.DataSource = null;
         Grid.DataBind();
     }
     private void BindGrid(ASPxGridView Grid, DataSet Ds)
     {
-        TotalCredit = new decimal(0);
-        TotalDebit = new decimal(0);
+        TotalCredit = 0;
+        TotalDebit = 0;
         if (Ds.Tables.Count > 0)
         {
             Grid.DataSource = Ds;
@@ -189,8 +189,8 @@ public partial class management_InterAccountTransfer_OtherAccount : System.Web.U
     }
     private void BindGrid(ASPxGridView Grid, DataTable Dt)
     {
-        TotalCredit = new decimal(0);
-        TotalDebit = new decimal(0);
+        TotalCredit = 0;
+        TotalDebit = 0;
         if (Dt.Rows.Count > 0)
         {
             Grid.DataSource = Dt;
@@ -204,8 +204,8 @@ public partial class management_InterAccountTransfer_OtherAccount : System.Web.U
     }
     private void BindGrid(ASPxGridView Grid, DataSet Ds, string WhichSort)
     {
-        TotalCredit = new decimal(0);
-        TotalDebit = new decimal(0);
+        TotalCredit = 0;
+        TotalDebit = 0;
         DataView dv = new DataView(Ds.Tables[0]);
         dv.Sort = "EntryDateTime " + WhichSort;
         Grid.DataSource = dv;
@@ -213,8 +213,8 @@ public partial class management_InterAccountTransfer_OtherAccount : System.Web.U
     }
     private void BindGrid(ASPxGridView Grid, DataTable Dt, string WhichSort)
     {
-        TotalCredit = new decimal(0);
-        TotalDebit = new decimal(0);
+        TotalCredit = 0;
+        TotalDebit = 0;
         DataView dv = new DataView(Dt);
         dv.Sort = "EntryDateTime " + WhichSort;
         Grid.DataSource = dv;
@@ -288,16 +288,13 @@ public partial class management_InterAccountTransfer_OtherAccount : System.Web.U
             tDate.EditFormatString = objConverter.GetDateFormat("Date");
             String EndDates = null;
             ForJournalDate = Session["FinYearEnd"].ToString();
-            int DGetMonth = Convert.ToDateTime(oDBEngine.GetDate()).Month;
-            int DGetDay = Convert.ToDateTime(oDBEngine.GetDate()).Day;
-            int DGetYear = Convert.ToDateTime(oDBEngine.GetDate()).Year;
             if (Convert.ToDateTime(ForJournalDate).Date < oDBEngine.GetDate().Date)
             {
-                EndDates = String.Concat(new string[] { Convert.ToDateTime(ForJournalDate).Month.ToString(), "/", Convert.ToDateTime(ForJournalDate).Day.ToString(), "/", Convert.ToDateTime(ForJournalDate).Year.ToString() });
+                EndDates = Convert.ToDateTime(ForJournalDate).Month.ToString() + "/" + Convert.ToDateTime(ForJournalDate).Day.ToString() + "/" + Convert.ToDateTime(ForJournalDate).Year.ToString();
             }
             else
             {
-                EndDates = String.Concat(new string[] { Convert.ToDateTime(oDBEngine.GetDate().Date).Month.ToString(), "/", Convert.ToDateTime(oDBEngine.GetDate().Date).Day.ToString(), "/", Convert.ToDateTime(oDBEngine.GetDate().Date).Year.ToString() });
+                EndDates = oDBEngine.GetDate().Month.ToString() + "/" + oDBEngine.GetDate().Day.ToString() + "/" + oDBEngine.GetDate().Year.ToString();
             }
             tDate.Value = Convert.ToDateTime(EndDates);
 
@@ -352,8 +349,7 @@ public partial class management_InterAccountTransfer_OtherAccount : System.Web.U
             Converter objConvertor = new Converter();
             if ((dttrf1.Rows.Count > 0) && (dttrf1.Rows[0][0].ToString() != String.Empty))
             {
-                string ColorChange = null;
-                ColorChange = (Convert.ToDecimal(dttrf1.Rows[0][0].ToString()) > 0) ? "Blue" : "Red";
+                string ColorChange = (Convert.ToDecimal(dttrf1.Rows[0][0].ToString()) > 0) ? "Blue" : "Red";
                 CbpAcBalance.JSProperties["cpAcBalance"] = objConvertor.getFormattedvaluecheckorginaldecimaltwoorfour(Convert.ToDecimal(dttrf1.Rows[0][0].ToString())) + '~' + ColorChange;
                 if (Convert.ToDecimal(dttrf1.Rows[0][0].ToString()) == 0)
                     Session["DrCr"] = "N.A";
@@ -381,8 +377,7 @@ public partial class management_InterAccountTransfer_OtherAccount : System.Web.U
             Converter objConvertor = new Converter();
             if ((dttrf1.Rows.Count > 0) && (dttrf1.Rows[0][0].ToString() != String.Empty))
             {
-                string ColorChange = null;
-                ColorChange = (Convert.ToDecimal(dttrf1.Rows[0][0].ToString()) > 0) ? "Blue" : "Red";
+                string ColorChange = (Convert.ToDecimal(dttrf1.Rows[0][0].ToString()) > 0) ? "Blue" : "Red";
                 CbpAcBalanceT.JSProperties["cpAcBalanceT"] = objConvertor.getFormattedvaluecheckorginaldecimaltwoorfour(Convert.ToDecimal(dttrf1.Rows[0][0].ToString())) + '~' + ColorChange;
             }
             else
@@ -542,7 +537,7 @@ public partial class management_InterAccountTransfer_OtherAccount : System.Web.U
                 txtBillNo.Text = Ds.Tables[0].Rows[0]["BillNo"].ToString();
                 PCounter = Convert.ToInt32(Ds.Tables[0].Rows[Ds.Tables[0].Rows.Count - 1]["CashReportID"].ToString());
                 PCounter = PCounter + 1;
-                BillID = Convert.ToInt32(PCounter);
+                BillID = PCounter;
             }
 
             #region Debit Credit 2 Row is Inserted
@@ -651,8 +646,7 @@ public partial class management_InterAccountTransfer_OtherAccount : System.Web.U
                 DsDisplay.Clear();
             }
             DsDisplay.ReadXml(Server.MapPath(JournalVoucherFile_VALIDATEXMLPATH));
-            DataRow dr1;
-            dr1 = DsDisplay.Tables[0].NewRow();
+            DataRow dr1 = DsDisplay.Tables[0].NewRow();
 
             #region Display
             dr1[0] = txtMainAccount.Text.ToString();
