@@ -55,8 +55,7 @@ public partial class management_frm_Attendance_EmployeeWise_fromMyPage : System.
         {
             string ContactID = oDBEngine.GetFieldValue("tbl_master_user", "user_contactid", "user_id='" + Session["userid"].ToString() + "'",1)[0,0];
             
-            string[,] Data;
-            Data = oDBEngine.GetFieldValue(@" tbl_master_branch ", " branch_id,(branch_description+'['+ltrim(rtrim(branch_code))+']') as branch ", " branch_id in (select cnt_branchid from tbl_master_contact where cnt_internalid='" + ContactID.ToString().Trim() + "')", 2," branch_description ");
+            string[,] Data = oDBEngine.GetFieldValue(@" tbl_master_branch ", " branch_id,(branch_description+'['+ltrim(rtrim(branch_code))+']') as branch ", " branch_id in (select cnt_branchid from tbl_master_contact where cnt_internalid='" + ContactID.ToString().Trim() + "')", 2," branch_description ");
             oDBEngine.AddDataToDropDownList(Data, cmbBranch, "All");
             cmbBranch.SelectedIndex = 1;
 
@@ -99,16 +98,16 @@ public partial class management_frm_Attendance_EmployeeWise_fromMyPage : System.
             {
                 if (DateTime.Parse(cmbFromdate.Value.ToString()).Month - DateTime.Parse(cmbDate.Value.ToString()).Month == 0 && DateTime.Parse(cmbFromdate.Value.ToString()).Year == DateTime.Parse(cmbDate.Value.ToString()).Year)
                 {
-                    int @Month = DateTime.Parse(cmbFromdate.Value.ToString()).Month;
+                    int Month = DateTime.Parse(cmbFromdate.Value.ToString()).Month;
                     for (int day = DateTime.Parse(cmbFromdate.Value.ToString()).Day; day <= DateTime.Parse(cmbDate.Value.ToString()).Day; day++)
                     {
                         if (query == "")
                         {
-                            query = "select convert(varchar(12),cast('" + @Month.ToString() + "/" + day.ToString() + "/" + year.ToString() + "' as datetime),113) as date, *,(select atd_intime from tbl_trans_AttendanceDetail where atd_atdid=cast(D.atd_id as numeric) and convert(varchar(11),atd_dateofattendance,113)=convert(varchar(11),cast('" + @Month.ToString() + "/" + day.ToString() + "/" + year.ToString() + "' as datetime),113)) as intime, (select atd_outtime from tbl_trans_AttendanceDetail where atd_atdid=D.atd_id and atd_dateofattendance='" + @Month.ToString() + "/" + day.ToString() + "/" + year.ToString() + "') as outtime,cast('" + @Month.ToString() + "/" + day.ToString() + "/" + year.ToString() + "' as datetime) as datetime  from (select atd_id,ISNULL(atd_statusday" + day + ",'P') as status from tbl_trans_attendance where atd_cntid='" + txtName_hidden.Text.Trim().Replace("'", "''") + "' and atd_month=month('" + @Month.ToString() + "/" + day.ToString() + "/" + year.ToString() + "') and atd_year=year('" + @Month.ToString() + "/" + day.ToString() + "/" + year.ToString() + "')) as D ";
+                            query = "select convert(varchar(12),cast('" + Month.ToString() + "/" + day.ToString() + "/" + year.ToString() + "' as datetime),113) as date, *,(select atd_intime from tbl_trans_AttendanceDetail where atd_atdid=cast(D.atd_id as numeric) and convert(varchar(11),atd_dateofattendance,113)=convert(varchar(11),cast('" + Month.ToString() + "/" + day.ToString() + "/" + year.ToString() + "' as datetime),113)) as intime, (select atd_outtime from tbl_trans_AttendanceDetail where atd_atdid=D.atd_id and atd_dateofattendance='" + Month.ToString() + "/" + day.ToString() + "/" + year.ToString() + "') as outtime,cast('" + Month.ToString() + "/" + day.ToString() + "/" + year.ToString() + "' as datetime) as datetime  from (select atd_id,ISNULL(atd_statusday" + day + ",'P') as status from tbl_trans_attendance where atd_cntid='" + txtName_hidden.Text.Trim().Replace("'", "''") + "' and atd_month=month('" + Month.ToString() + "/" + day.ToString() + "/" + year.ToString() + "') and atd_year=year('" + Month.ToString() + "/" + day.ToString() + "/" + year.ToString() + "')) as D ";
                         }
                         else
                         {
-                            query = query + " UNION ALL select convert(varchar(12),cast('" + @Month.ToString() + "/" + day.ToString() + "/" + year.ToString() + "' as datetime),113) as date, *,(select atd_intime from tbl_trans_AttendanceDetail where atd_atdid=cast(D.atd_id as numeric) and convert(varchar(11),atd_dateofattendance,113)=convert(varchar(11),cast('" + @Month.ToString() + "/" + day.ToString() + "/" + year.ToString() + "' as datetime),113)) as intime,(select atd_outtime from tbl_trans_AttendanceDetail where atd_atdid=D.atd_id and atd_dateofattendance='" + @Month.ToString() + "/" + day.ToString() + "/" + year.ToString() + "') as outtime,cast('" + @Month.ToString() + "/" + day.ToString() + "/" + year.ToString() + "' as datetime) as datetime  from (select atd_id,ISNULL(atd_statusday" + day + ",'P') as status from tbl_trans_attendance where atd_cntid='" + txtName_hidden.Text.Trim().Replace("'", "''") + "' and atd_month=month('" + @Month.ToString() + "/" + day.ToString() + "/" + year.ToString() + "') and atd_year=year('" + @Month.ToString() + "/" + day.ToString() + "/" + year.ToString() + "')) as D ";
+                            query = query + " UNION ALL select convert(varchar(12),cast('" + Month.ToString() + "/" + day.ToString() + "/" + year.ToString() + "' as datetime),113) as date, *,(select atd_intime from tbl_trans_AttendanceDetail where atd_atdid=cast(D.atd_id as numeric) and convert(varchar(11),atd_dateofattendance,113)=convert(varchar(11),cast('" + Month.ToString() + "/" + day.ToString() + "/" + year.ToString() + "' as datetime),113)) as intime,(select atd_outtime from tbl_trans_AttendanceDetail where atd_atdid=D.atd_id and atd_dateofattendance='" + Month.ToString() + "/" + day.ToString() + "/" + year.ToString() + "') as outtime,cast('" + Month.ToString() + "/" + day.ToString() + "/" + year.ToString() + "' as datetime) as datetime  from (select atd_id,ISNULL(atd_statusday" + day + ",'P') as status from tbl_trans_attendance where atd_cntid='" + txtName_hidden.Text.Trim().Replace("'", "''") + "' and atd_month=month('" + Month.ToString() + "/" + day.ToString() + "/" + year.ToString() + "') and atd_year=year('" + Month.ToString() + "/" + day.ToString() + "/" + year.ToString() + "')) as D ";
                         }
                     }
                 }
@@ -133,10 +132,10 @@ public partial class management_frm_Attendance_EmployeeWise_fromMyPage : System.
                         }
                         else if (Month < DateTime.Parse(cmbDate.Value.ToString()).Month || year < DateTime.Parse(cmbDate.Value.ToString()).Year)
                         {
-                            DateTime startDTgg = DateTime.Parse(Month.ToString() + "/1/" + year.ToString());
-                            DateTime endDTgg = startDTgg.AddMonths(1);
-                            DateTime isUptoDTgg = endDTgg.AddDays(-1);
-                            int LastDay_f = isUptoDTgg.Day;
+                            DateTime monthStart = DateTime.Parse(Month.ToString() + "/1/" + year.ToString());
+                            DateTime nextMonthStart = monthStart.AddMonths(1);
+                            DateTime monthEnd = nextMonthStart.AddDays(-1);
+                            int LastDay_f = monthEnd.Day;
                             for (int day = 1; day <= LastDay_f; day++)
                             {
                                 query = query + " UNION ALL select convert(varchar(12),cast('" + Month.ToString() + "/" + day.ToString() + "/" + year.ToString() + "' as datetime),113) as date, *,(select atd_intime from tbl_trans_AttendanceDetail where atd_atdid=cast(D.atd_id as numeric) and convert(varchar(11),atd_dateofattendance,113)=convert(varchar(11),cast('" + Month.ToString() + "/" + day.ToString() + "/" + year.ToString() + "' as datetime),113)) as intime,(select atd_outtime from tbl_trans_AttendanceDetail where atd_atdid=D.atd_id and atd_dateofattendance='" + Month.ToString() + "/" + day.ToString() + "/" + year.ToString() + "') as outtime,cast('" + Month.ToString() + "/" + day.ToString() + "/" + year.ToString() + "' as datetime) as datetime  from (select atd_id,ISNULL(atd_statusday" + day + ",'P') as status from tbl_trans_attendance where atd_cntid='" + txtName_hidden.Text.Trim().Replace("'", "''") + "' and atd_month=month('" + Month.ToString() + "/" + day.ToString() + "/" + year.ToString() + "') and atd_year=year('" + Month.ToString() + "/" + day.ToString() + "/" + year.ToString() + "')) as D ";
@@ -153,9 +152,7 @@ public partial class management_frm_Attendance_EmployeeWise_fromMyPage : System.
                 }
             }
             
-            SqlConnection myConnection;
-            myConnection = new SqlConnection(System.Configuration.ConfigurationSettings.AppSettings["DBConnectionDefault"]);
-            using (myConnection)
+            using (SqlConnection myConnection = new SqlConnection(System.Configuration.ConfigurationSettings.AppSettings["DBConnectionDefault"]))
                 AttendanceRelatedData(myConnection);
 
             if (query != "")
@@ -349,9 +346,6 @@ public partial class management_frm_Attendance_EmployeeWise_fromMyPage : System.
         for (int z = 0; z < int.Parse(Session["mode"].ToString()); z++)
         {
             Label lbl = (Label)grdUserAttendace.Rows[z].FindControl("lblId");
-            DateTime dtDate = DateTime.Parse(lbl.Text.ToString());
-            int lngdtdate = dtDate.Day;
-            string fqry = "atd_cntId,atd_year,atd_Month,atd_StatusDay" + lngdtdate.ToString();
             string year = Convert.ToDateTime(lbl.Text.ToString()).Year.ToString();
             string month = Convert.ToDateTime(lbl.Text.ToString()).Month.ToString();
             DropDownList drpdwn = (DropDownList)grdUserAttendace.Rows[z].FindControl("cmbStatus");
@@ -366,8 +360,7 @@ public partial class management_frm_Attendance_EmployeeWise_fromMyPage : System.
                 myDBEngine.InsurtFieldValue(" tbl_trans_attendance ", " atd_cntId,atd_year,atd_Month,atd_StatusDay" + DateTime.Parse(lbl.Text.ToString()).Day.ToString() + "", "'" + txtName_hidden.Text.Replace("'", "''") + "','" + year.Trim() + "','" + month.Trim() + "','" + drpdwn.SelectedValue.ToString().Trim().Replace("'", "''") + "'");
             }
 
-            string[,] data;
-            data = myDBEngine.GetFieldValue(" tbl_trans_attendance ", " atd_id ", " atd_cntId='" + txtName_hidden.Text.Replace("'", "''") + "' and atd_Month='" + month + "' and atd_year='" + year + "'", 1);
+            string[,] data = myDBEngine.GetFieldValue(" tbl_trans_attendance ", " atd_id ", " atd_cntId='" + txtName_hidden.Text.Replace("'", "''") + "' and atd_Month='" + month + "' and atd_year='" + year + "'", 1);
             if (data[0, 0] != "n")
             {
                 Converter converter = new Converter();
@@ -414,9 +407,9 @@ public partial class management_frm_Attendance_EmployeeWise_fromMyPage : System.
 
 
             DataRow[] dr = DT_Attendance.Select(filterExpresion);//if exists
-            string abc = "atd_StatusDay" + Convert.ToDateTime(lbl.Text).Day.ToString().Trim();
+            string statusColumn = "atd_StatusDay" + Convert.ToDateTime(lbl.Text).Day.ToString().Trim();
 
-            if ((dr.Length <= 0) || (dr[0][abc].ToString() == ""))
+            if ((dr.Length <= 0) || (dr[0][statusColumn].ToString() == ""))
             {
                 filterExpresion = " ID='" + txtName_hidden.Text.Trim() + "'";
                 DataRow[] drEmp = DT_employeeWorkingShedule.Select(filterExpresion);
