@@ -7,7 +7,6 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 using System.Web.UI.HtmlControls;
-using BusinessLogicLayer;
 using DataAccessLayer;
 using DevExpress.Web.ASPxClasses;
 using DevExpress.Web.ASPxClasses.Internal;
@@ -50,40 +49,39 @@ public partial class management_PledgeRelease : System.Web.UI.Page, System.Web.U
     private string data;
     void System.Web.UI.ICallbackEventHandler.RaiseCallbackEvent(string eventArgument)
     {
-        String strData = eventArgument.ToString();
-        string[] strSplitData = strData.Split('~');
+        string[] strSplitData = eventArgument.Split('~');
         string strSelected = "", strSelected2 = "";
-        string[] Array = strSplitData[1].Split(',');
-        for (int j = 0; j <= Array.Length - 1; j++)
+        string[] items = strSplitData[1].Split(',');
+        for (int j = 0; j <= items.Length - 1; j++)
         {
             if (strSplitData[0] != "Clients")
             {
-                string[] A = Array[j].Split(';');
+                string[] parts = items[j].Split(';');
                 if (strSelected == "")
                 {
-                    strSelected = A[0];
-                    strSelected2 = A[0] + ";" + A[1];
+                    strSelected = parts[0];
+                    strSelected2 = parts[0] + ";" + parts[1];
                 }
                 else
                 {
-                    strSelected = strSelected + "," + A[0];
-                    strSelected2 = strSelected2 + "," + A[0] + ";" + A[1];
+                    strSelected = strSelected + "," + parts[0];
+                    strSelected2 = strSelected2 + "," + parts[0] + ";" + parts[1];
                 }
 
             }
             else
             {
-                string[] A = Array[j].Split(';');
-                string[] A1 = A[0].Split('-');
+                string[] parts = items[j].Split(';');
+                string[] codeParts = parts[0].Split('-');
                 if (strSelected == "")
                 {
-                    strSelected = "'" + A1[0] + "'";
-                    strSelected2 = "'" + A1[0] + "';" + A[1];
+                    strSelected = "'" + codeParts[0] + "'";
+                    strSelected2 = "'" + codeParts[0] + "';" + parts[1];
                 }
                 else
                 {
-                    strSelected = strSelected + ",'" + A1[0] + "'";
-                    strSelected2 = strSelected2 + ",'" + A1[0] + "';" + A[1];
+                    strSelected = strSelected + ",'" + codeParts[0] + "'";
+                    strSelected2 = strSelected2 + ",'" + codeParts[0] + "';" + parts[1];
                 }
             }
         }
@@ -130,8 +128,7 @@ public partial class management_PledgeRelease : System.Web.UI.Page, System.Web.U
     public void BindGroup()
     {
         ddlgrouptype.Items.Clear();
-        DataTable DT = new DataTable();        
-           DT = oDBEngine.GetDataTable("tbl_master_groupmaster", "distinct gpm_Type", null);
+        DataTable DT = oDBEngine.GetDataTable("tbl_master_groupmaster", "distinct gpm_Type", null);
         if (DT.Rows.Count > 0)
         {
             ddlgrouptype.DataSource = DT;
@@ -271,8 +268,7 @@ public partial class management_PledgeRelease : System.Web.UI.Page, System.Web.U
     {
         grdInterAcTransfer.DataSource = ds.Tables[0];
         grdInterAcTransfer.DataBind();
-        string strGrid = string.Empty;
-        strGrid = "<table width=" + Convert.ToChar(34) + "50%" + Convert.ToChar(34) + " border=" + Convert.ToChar(34) + 1 + Convert.ToChar(34) + " cellpadding=" + 0 + " cellspacing=" + 0 + " class=" + Convert.ToChar(34) + "gridcellleft" + Convert.ToChar(34) + ">";
+        string strGrid = "<table width=" + Convert.ToChar(34) + "50%" + Convert.ToChar(34) + " border=" + Convert.ToChar(34) + 1 + Convert.ToChar(34) + " cellpadding=" + 0 + " cellspacing=" + 0 + " class=" + Convert.ToChar(34) + "gridcellleft" + Convert.ToChar(34) + ">";
         
             strGrid = strGrid + "<tr style=" + Convert.ToChar(34) + "background-color:lavender ;text-align:left" + Convert.ToChar(34) + ">";
             strGrid = strGrid + "<td align=" + Convert.ToChar(34) + "left" + Convert.ToChar(34) + " nowrap=" + Convert.ToChar(34) + "nowrap;" + Convert.ToChar(34) + ">";
