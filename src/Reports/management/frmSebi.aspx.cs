@@ -290,8 +290,7 @@ public partial class management_frmSebi : System.Web.UI.Page
                 }
                 if (EntityName.ToString() != "")
                 {
-                    DataRow dr2;
-                    dr2 = ddt.NewRow();
+                    DataRow dr2 = ddt.NewRow();
                     dr2["DateofOrder"] = orderdate.ToString();
                     OrderofParticulars = OrderofParticulars.Replace("\n", "").ToString();
                     OrderofParticulars = getRidOfUnprintablesAndUnicode(OrderofParticulars);
@@ -326,9 +325,7 @@ public partial class management_frmSebi : System.Web.UI.Page
           
             SqlConnection objConnection = null;
             SqlCommand objCommand = null;
-            String xmlData = ""; 
-           
-                xmlData = oconverter.ConvertDataTableToXML(ddt);
+            String xmlData = oconverter.ConvertDataTableToXML(ddt);
                 try
                 {
                     objConnection = new SqlConnection(ConfigurationManager.ConnectionStrings["crmConnectionString"].ConnectionString.ToString());
@@ -395,8 +392,7 @@ public partial class management_frmSebi : System.Web.UI.Page
 
     private void LoadData()
     {
-        DataTable myDT = new DataTable();
-        myDT = odbengine.GetDataTable("tbl_master_contactregistration,tbl_master_contact,Master_BannedEntity", "BannedEntity_ID,isnull(cnt_firstName,'')+' '+isnull(cnt_middleName,'')+' '+isnull(cnt_lastName,'')+'['+ isnull(cnt_UCC,'')+']' as CNAME,isnull(cnt_UCC,'') as UCC,Convert(varchar(11),BannedEntity_OrderDate,113) as BannedOrderDate,BannedEntity_BanPeriod as BanPeriod", "crg_cntID=cnt_internalID and crg_type='Pancard' and crg_Number=BannedEntity_PAN");
+        DataTable myDT = odbengine.GetDataTable("tbl_master_contactregistration,tbl_master_contact,Master_BannedEntity", "BannedEntity_ID,isnull(cnt_firstName,'')+' '+isnull(cnt_middleName,'')+' '+isnull(cnt_lastName,'')+'['+ isnull(cnt_UCC,'')+']' as CNAME,isnull(cnt_UCC,'') as UCC,Convert(varchar(11),BannedEntity_OrderDate,113) as BannedOrderDate,BannedEntity_BanPeriod as BanPeriod", "crg_cntID=cnt_internalID and crg_type='Pancard' and crg_Number=BannedEntity_PAN");
         if (myDT.Rows.Count > 0)
         {
             GridView1.DataSource = myDT;
