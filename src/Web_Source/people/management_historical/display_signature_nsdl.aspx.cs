@@ -58,20 +58,20 @@ public partial class management_display_signature_nsdl : System.Web.UI.Page
             string bpid = oDBEngine.GetDataTable("master_nsdlclients", "nsdlclients_correspondingbpid", "nsdlclients_benaccountid='" + Session["BenAccountNumber"].ToString() + "'").Rows[0][0].ToString();
             Page.ClientScript.RegisterStartupScript(GetType(), "SighOff1", "<script>PageLoad();</script>");
 
-            string tt = string.Empty;
-            if (tran == "1") { tt = "Market"; }
-            else if (tran == "2") { tt = "Off-Market"; }
-            else if (tran == "3") { tt = "Early-Payin"; }
-            else if (tran == "4") { tt = "Inter-Depository"; }
-            else if (tran == "5") { tt = "Inter-Settlement"; }
-            else if (tran == "6") { tt = "On-Market"; }
-            else if (tran == "7") { tt = "Delivery-Out"; }
-            else if (tran == "8") { tt = "CM pool to pool"; }
+            string transactionName = string.Empty;
+            if (tran == "1") { transactionName = "Market"; }
+            else if (tran == "2") { transactionName = "Off-Market"; }
+            else if (tran == "3") { transactionName = "Early-Payin"; }
+            else if (tran == "4") { transactionName = "Inter-Depository"; }
+            else if (tran == "5") { transactionName = "Inter-Settlement"; }
+            else if (tran == "6") { transactionName = "On-Market"; }
+            else if (tran == "7") { transactionName = "Delivery-Out"; }
+            else if (tran == "8") { transactionName = "CM pool to pool"; }
 
             lblname.Text = Server.HtmlEncode(Request.QueryString["id"].ToString().Split('[')[0]);
             lblid.Text = Session["BenAccountNumber"].ToString();
             lblslip.Text = Session["slipno"].ToString().Split('~')[0];
-            lbltype.Text = tt;
+            lbltype.Text = transactionName;
 
             try
             {
@@ -327,8 +327,8 @@ public partial class management_display_signature_nsdl : System.Web.UI.Page
 		{
 			DataSet ds=new DataSet();
             ds.ReadXml(Server.MapPath("../Documents/" + lblslip.Text + "nsdl"));
-			DataRowCollection dr=ds.Tables[0].Rows;
-            dr.Add(ISIN, holding, qty, HttpContext.Current.Session["usersegid"].ToString(), Session["BenAccountNumber"].ToString(), exchange, mktto, TextBox4.Text, Session["transactiontype"].ToString(), Session["executiondate"].ToString(), Session["transactiondate"].ToString(), Session["LastFinYear"].ToString(), Session["EntryProfileType"].ToString(), Session["userid"].ToString(), dpid + clt, HttpContext.Current.Session["LastCompany"].ToString(), Session["slipno"].ToString().Split('~')[0], TextBox3.Text, combpid1, TextBox1.Text, Session["slipno"].ToString().Split('~')[1].Trim(), "1", "0", mkt, ddlmkt.SelectedItem.Value.ToString().Trim(), hiddendpid);
+			DataRowCollection rows=ds.Tables[0].Rows;
+            rows.Add(ISIN, holding, qty, HttpContext.Current.Session["usersegid"].ToString(), Session["BenAccountNumber"].ToString(), exchange, mktto, TextBox4.Text, Session["transactiontype"].ToString(), Session["executiondate"].ToString(), Session["transactiondate"].ToString(), Session["LastFinYear"].ToString(), Session["EntryProfileType"].ToString(), Session["userid"].ToString(), dpid + clt, HttpContext.Current.Session["LastCompany"].ToString(), Session["slipno"].ToString().Split('~')[0], TextBox3.Text, combpid1, TextBox1.Text, Session["slipno"].ToString().Split('~')[1].Trim(), "1", "0", mkt, ddlmkt.SelectedItem.Value.ToString().Trim(), hiddendpid);
             ds.Tables[0].TableName = "Transaction";
             ds.WriteXml(Server.MapPath("../Documents/" + lblslip.Text + "nsdl"));
 			validquantity("update");
@@ -361,10 +361,10 @@ public partial class management_display_signature_nsdl : System.Web.UI.Page
             dt.Columns.Add("mkt", typeof(string));
             dt.Columns.Add("mkttype", typeof(string));
             dt.Columns.Add("otherdpid", typeof(string));
-            DataRowCollection dr = dt.Rows;
+            DataRowCollection rows = dt.Rows;
            
             
-            dr.Add(ISIN, holding, qty, HttpContext.Current.Session["usersegid"].ToString(), Session["BenAccountNumber"].ToString(), exchange, mktto, TextBox4.Text, Session["transactiontype"].ToString(), Session["executiondate"].ToString(), Session["transactiondate"].ToString(), Session["LastFinYear"].ToString(), Session["EntryProfileType"].ToString(), Session["userid"].ToString(), dpid + clt, HttpContext.Current.Session["LastCompany"].ToString(), Session["slipno"].ToString().Split('~')[0], TextBox3.Text, combpid1, TextBox1.Text, Session["slipno"].ToString().Split('~')[1].Trim(), "1", "0", mkt, ddlmkt.SelectedItem.Value.ToString().Trim(), hiddendpid); 
+            rows.Add(ISIN, holding, qty, HttpContext.Current.Session["usersegid"].ToString(), Session["BenAccountNumber"].ToString(), exchange, mktto, TextBox4.Text, Session["transactiontype"].ToString(), Session["executiondate"].ToString(), Session["transactiondate"].ToString(), Session["LastFinYear"].ToString(), Session["EntryProfileType"].ToString(), Session["userid"].ToString(), dpid + clt, HttpContext.Current.Session["LastCompany"].ToString(), Session["slipno"].ToString().Split('~')[0], TextBox3.Text, combpid1, TextBox1.Text, Session["slipno"].ToString().Split('~')[1].Trim(), "1", "0", mkt, ddlmkt.SelectedItem.Value.ToString().Trim(), hiddendpid); 
             d.Tables[0].TableName = "Transaction";
             d.WriteXml(Server.MapPath("../Documents/" + lblslip.Text + "nsdl"));
 			validquantity("insert");
@@ -383,10 +383,9 @@ public partial class management_display_signature_nsdl : System.Web.UI.Page
 
 	public int validquantity(string str)
 	{
-        decimal balan=0;
         decimal balan1 = 0;
-        int p = 0;
-        int pc = 0;
+        int previousRow = 0;
+        int previousFound = 0;
         if (System.IO.File.Exists(Server.MapPath("../Documents/" + lblslip.Text + "nsdl")))
         {
             datatemp.ReadXml(Server.MapPath("../Documents/" + lblslip.Text + "nsdl"));
@@ -408,19 +407,19 @@ public partial class management_display_signature_nsdl : System.Web.UI.Page
                             {
                                 if (datatemp.Tables[0].Rows[k]["isin"].ToString() == datatemp.Tables[0].Rows[j]["isin"].ToString() && datatemp.Tables[0].Rows[k]["settlefrom"].ToString() == datatemp.Tables[0].Rows[datatemp.Tables[0].Rows.Count - 1]["settlefrom"].ToString() )
                                 {
-                                    p = k;
-                                    pc = 1;
+                                    previousRow = k;
+                                    previousFound = 1;
                                 }
                 
                             }
-                            if (pc == 0)
+                            if (previousFound == 0)
                             {
                                 balan1 = Convert.ToDecimal(datatemp.Tables[0].Rows[j]["freehol"]) - Convert.ToDecimal(datatemp.Tables[0].Rows[j]["quantity"]);
                                 datatemp.Tables[0].Rows[j]["balance"] = balan1.ToString();
                             }
                             else
                             {
-                                balan1 = Convert.ToDecimal(datatemp.Tables[0].Rows[p]["balance"]);
+                                balan1 = Convert.ToDecimal(datatemp.Tables[0].Rows[previousRow]["balance"]);
                                 balan1 = balan1 - Convert.ToDecimal(datatemp.Tables[0].Rows[j]["quantity"]);
                                 datatemp.Tables[0].Rows[j]["balance"] = (balan1).ToString();
                             }
@@ -499,8 +498,7 @@ public partial class management_display_signature_nsdl : System.Web.UI.Page
 	#region exchange for cdsl client
 	public string selex()
 	{
-		string ex=oDBEngine.GetDataTable("Master_CdslClients","*","substring(CdslClients_boid,9,8)='" + Session["BenAccountNumber"].ToString().Trim()+ "'").Rows[0]["CdslClients_ExchangeID"].ToString();
-		return ex;
+		return oDBEngine.GetDataTable("Master_CdslClients","*","substring(CdslClients_boid,9,8)='" + Session["BenAccountNumber"].ToString().Trim()+ "'").Rows[0]["CdslClients_ExchangeID"].ToString();
 	}
 	#endregion
 
