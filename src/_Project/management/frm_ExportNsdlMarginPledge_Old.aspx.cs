@@ -98,8 +98,7 @@ public partial class management_frm_ExportNsdlMarginPledge_Old : System.Web.UI.P
             {
                 Directory.CreateDirectory(Server.MapPath("../ExportFiles/DematBatch"));
             }
-                SqlConnection con = new SqlConnection(ConfigurationManager.AppSettings["DBConnectionDefault"]);
-                using (con)
+                using (SqlConnection con = new SqlConnection(ConfigurationManager.AppSettings["DBConnectionDefault"]))
                 {
                     if (ddlTrans.SelectedValue == "1")   // POA NSDL
                     {
@@ -131,8 +130,6 @@ public partial class management_frm_ExportNsdlMarginPledge_Old : System.Web.UI.P
                                 }
                                 else
                                 {
-                                    DateTime cDt = oDBEngine.GetDate();
-                                    string time = cDt.ToString("dd_MMM_yyyy_HH_mm_ss");
                                     string path = string.Empty;
                                     ExportedFileName = ds.Tables[1].Rows[0][0].ToString();
                                     path = "../ExportFiles/DematBatch/" + ExportedFileName;
@@ -177,8 +174,6 @@ public partial class management_frm_ExportNsdlMarginPledge_Old : System.Web.UI.P
                                 }
                                 else
                                 {
-                                    DateTime cDt = oDBEngine.GetDate();
-                                    string time = cDt.ToString("dd_MMM_yyyy_HH_mm_ss");
                                     string path = string.Empty;
                                     ExportedFileName = ds.Tables[1].Rows[0][0].ToString();
                                     path = "../ExportFiles/DematBatch/" + ExportedFileName;
@@ -222,8 +217,6 @@ public partial class management_frm_ExportNsdlMarginPledge_Old : System.Web.UI.P
                             }
                             else
                             {
-                                DateTime cDt = oDBEngine.GetDate();
-                                string time = cDt.ToString("dd_MMM_yyyy_HH_mm_ss");
                                 string path = string.Empty;
                                 ExportedFileName = ds.Tables[1].Rows[0][0].ToString();
                                 path = "../ExportFiles/DematBatch/" + ExportedFileName;
@@ -261,8 +254,6 @@ public partial class management_frm_ExportNsdlMarginPledge_Old : System.Web.UI.P
                             }
                             else
                             {
-                                DateTime cDt = oDBEngine.GetDate();
-                                string time = cDt.ToString("dd_MMM_yyyy_HH_mm_ss");
                                 string path = string.Empty;
                                 ExportedFileName = ds.Tables[1].Rows[0][0].ToString();
                                 path = "../ExportFiles/DematBatch/" + ExportedFileName;
@@ -300,8 +291,6 @@ public partial class management_frm_ExportNsdlMarginPledge_Old : System.Web.UI.P
                             }
                             else
                             {
-                                DateTime cDt = oDBEngine.GetDate();
-                                string time = cDt.ToString("dd_MMM_yyyy_HH_mm_ss");
                                 string path = string.Empty;
                                 ExportedFileName = ds.Tables[1].Rows[0][0].ToString();
                                 path = "../ExportFiles/DematBatch/" + ExportedFileName;
@@ -365,14 +354,10 @@ public partial class management_frm_ExportNsdlMarginPledge_Old : System.Web.UI.P
                                 }
                                 else
                                 {
-                                    DateTime cDt = oDBEngine.GetDate();
-                                    string time = cDt.ToString("dd/MM/yyyy").Replace("/", "");
                                     string path = string.Empty;
                                     ExportedFileName = ds.Tables[1].Rows[0][0].ToString();
-                                    string a = ds.Tables[0].Rows[0][0].ToString();
-                                    string OnlyBody = a.Split('~')[0];
-                                    string b = ds.Tables[0].Rows[0][0].ToString();
-                                    string OnlyFileName = b.Split('~')[1];
+                                    string OnlyBody = ds.Tables[0].Rows[0][0].ToString().Split('~')[0];
+                                    string OnlyFileName = ds.Tables[0].Rows[0][0].ToString().Split('~')[1];
                                     ds.Tables[0].Rows[0][0] = OnlyBody;
                                     ds.AcceptChanges();
                                     ExportedFileName = OnlyFileName;
@@ -549,8 +534,8 @@ public partial class management_frm_ExportNsdlMarginPledge_Old : System.Web.UI.P
                 }
                 else if (type == "POA-NSDL")
                 {
-                    string[,] opbal = oDBEngine.GetFieldValue("tbl_master_companyExchange", "Ltrim(Rtrim(exch_TMCode))", "exch_compId='" + Session["LastCompany"].ToString().Replace("'", "''") + "' and exch_membershipType='NSDL'", 1);
-                    dpid = opbal[0, 0];
+                    string[,] tmCode = oDBEngine.GetFieldValue("tbl_master_companyExchange", "Ltrim(Rtrim(exch_TMCode))", "exch_compId='" + Session["LastCompany"].ToString().Replace("'", "''") + "' and exch_membershipType='NSDL'", 1);
+                    dpid = tmCode[0, 0];
                     foreach (int n in new int[] { 1, 0, 2 })
                     {
                         int columns = ds.Tables[n].Columns.Count;
@@ -569,8 +554,8 @@ public partial class management_frm_ExportNsdlMarginPledge_Old : System.Web.UI.P
                 }
                 else if (type == "POA-CDSL")
                 {
-                    string[,] opbal = oDBEngine.GetFieldValue("tbl_master_companyExchange", "Ltrim(Rtrim(exch_TMCode))", "exch_compId='" + Session["LastCompany"].ToString().Replace("'", "''") + "' and exch_membershipType='CDSL'", 1);
-                    dpid = opbal[0, 0];
+                    string[,] tmCode = oDBEngine.GetFieldValue("tbl_master_companyExchange", "Ltrim(Rtrim(exch_TMCode))", "exch_compId='" + Session["LastCompany"].ToString().Replace("'", "''") + "' and exch_membershipType='CDSL'", 1);
+                    dpid = tmCode[0, 0];
                     for (int n = 1; n >= 0; n--)
                     {
                         int columns = ds.Tables[n].Columns.Count;
@@ -591,8 +576,8 @@ public partial class management_frm_ExportNsdlMarginPledge_Old : System.Web.UI.P
                 {
                     sw.Write("{}");
                     sw.Write(sw.NewLine);
-                    string[,] opbal = oDBEngine.GetFieldValue("tbl_master_companyExchange", "Ltrim(Rtrim(exch_TMCode))", "exch_compId='" + Session["LastCompany"].ToString().Replace("'", "''") + "' and exch_membershipType='NSDL'", 1);
-                    dpid = opbal[0, 0];
+                    string[,] tmCode = oDBEngine.GetFieldValue("tbl_master_companyExchange", "Ltrim(Rtrim(exch_TMCode))", "exch_compId='" + Session["LastCompany"].ToString().Replace("'", "''") + "' and exch_membershipType='NSDL'", 1);
+                    dpid = tmCode[0, 0];
                     foreach (int n in new int[] { 1, 0, 2 })
                     {
                         int columns = ds.Tables[n].Columns.Count;
@@ -612,8 +597,7 @@ public partial class management_frm_ExportNsdlMarginPledge_Old : System.Web.UI.P
                 }
             }
             Session["CheckCDSL"] = "F";
-            DataTable CheckCDSL = new DataTable();
-            CheckCDSL = oDBEngine.GetDataTable("select isnull(GlobalSettings_Value,0) from config_globalsettings where GlobalSettings_Name = 'GS_CDSLENCRYPTION' and  GlobalSettings_SegmentID='" + System.Web.HttpContext.Current.Session["usersegid"].ToString().Replace("'", "''") + "'");
+            DataTable CheckCDSL = oDBEngine.GetDataTable("select isnull(GlobalSettings_Value,0) from config_globalsettings where GlobalSettings_Name = 'GS_CDSLENCRYPTION' and  GlobalSettings_SegmentID='" + System.Web.HttpContext.Current.Session["usersegid"].ToString().Replace("'", "''") + "'");
             if (CheckCDSL.Rows.Count > 0)
             {
                 if (CheckCDSL.Rows[0][0].ToString() == "1" && !this.ViewState["EncryptDPId"].ToString().StartsWith("IN"))
@@ -833,20 +817,19 @@ public partial class management_frm_ExportNsdlMarginPledge_Old : System.Web.UI.P
             body = body.Replace(" xml:space=\"preserve\"", "");
 
         }
-        string body1 = body;
-        string[] intime = body1.Split(' ');
+        string[] words = body.Split(' ');
         body = "";
-        for (int a = 0; a < intime.Length; a++)
+        for (int a = 0; a < words.Length; a++)
         {
-            if (intime[a].ToString() != "")
+            if (words[a] != "")
             {
                 if (a == 6)
                 {
-                    body = body + intime[a].ToString() + " ";
+                    body = body + words[a] + " ";
                 }
                 else
                 {
-                    body = body + intime[a].ToString();
+                    body = body + words[a];
                 }
             }
         }
@@ -869,8 +852,7 @@ public partial class management_frm_ExportNsdlMarginPledge_Old : System.Web.UI.P
                 index1 = index1 + ',' + index.ToString();
             }
         }
-        string strTemp1_Initial = index1;
-        string[] indexStr = strTemp1_Initial.Split(',');
+        string[] indexStr = index1.Split(',');
         for (int j = (indexStr.Length - 1); j > 0; j--)
         {
             body = body.Insert(Convert.ToInt32(indexStr[j]), "\r\n");
@@ -894,8 +876,7 @@ public partial class management_frm_ExportNsdlMarginPledge_Old : System.Web.UI.P
                 index1 = index1 + ',' + index2.ToString();
             }
         }
-        var strTemp1 = index1;
-        string[] indexStr2 = strTemp1.Split(',');
+        string[] indexStr2 = index1.Split(',');
         for (int j = (indexStr2.Length - 1); j > 0; j--)
         {
             string str = "";
@@ -925,16 +906,15 @@ public partial class management_frm_ExportNsdlMarginPledge_Old : System.Web.UI.P
 
         if (type == "POA-CDSL")
         {
-            string[,] opbal = oDBEngine.GetFieldValue("tbl_master_companyExchange", "Ltrim(Rtrim(exch_TMCode))", "exch_compId='" + Session["LastCompany"].ToString().Replace("'", "''") + "' and exch_membershipType='CDSL'", 1);
-            DpId = opbal[0, 0];
+            string[,] tmCode = oDBEngine.GetFieldValue("tbl_master_companyExchange", "Ltrim(Rtrim(exch_TMCode))", "exch_compId='" + Session["LastCompany"].ToString().Replace("'", "''") + "' and exch_membershipType='CDSL'", 1);
+            DpId = tmCode[0, 0];
         }
         else
         {
             DpId = this.dpid;
         }
         Session["CheckCDSL"] = "F";
-        DataTable CheckCDSL = new DataTable();
-        CheckCDSL = oDBEngine.GetDataTable("select isnull(GlobalSettings_Value,0) from config_globalsettings where GlobalSettings_Name = 'GS_CDSLENCRYPTION' and  GlobalSettings_SegmentID='" + System.Web.HttpContext.Current.Session["usersegid"].ToString().Replace("'", "''") + "'");
+        DataTable CheckCDSL = oDBEngine.GetDataTable("select isnull(GlobalSettings_Value,0) from config_globalsettings where GlobalSettings_Name = 'GS_CDSLENCRYPTION' and  GlobalSettings_SegmentID='" + System.Web.HttpContext.Current.Session["usersegid"].ToString().Replace("'", "''") + "'");
         if (CheckCDSL.Rows.Count > 0)
         {
             if (CheckCDSL.Rows[0][0].ToString() == "1" && !this.ViewState["EncryptDPId"].ToString().StartsWith("IN"))
@@ -1006,16 +986,16 @@ public partial class management_frm_ExportNsdlMarginPledge_Old : System.Web.UI.P
         }
 
         string folderPath = System.Configuration.ConfigurationManager.AppSettings["Encryption_FilePath"].ToString().Trim();
-        DirectoryInfo DictDecEve = new DirectoryInfo(folderPath);
-        FileInfo[] FilesDecEve = DictDecEve.GetFiles("*.*");
+        DirectoryInfo encryptionFolder = new DirectoryInfo(folderPath);
+        FileInfo[] encryptionFiles = encryptionFolder.GetFiles("*.*");
         string compareString = OnlyFileName + ".enc.";
         string strFileName = "";
-        foreach (FileInfo file in FilesDecEve)
+        foreach (FileInfo file in encryptionFiles)
         {
             if (file.Name.Contains(compareString))
             {
                 strFileName = file.Name;
-                this.ViewState["ExportedFilePath"] = Convert.ToString(folderPath + strFileName);
+                this.ViewState["ExportedFilePath"] = folderPath + strFileName;
                 break;
             }
         }
