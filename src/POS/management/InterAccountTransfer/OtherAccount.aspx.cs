@@ -869,31 +869,31 @@ public partial class management_InterAccountTransfer_OtherAccount : System.Web.U
             {
                 Ds2 = new DataSet();
                 using (SqlConnection SqlCon = new SqlConnection(ConfigurationManager.AppSettings["DBConnectionDefault"]))
-                using (SqlCommand danSQLC = new SqlCommand("Insert_JournalVoucherEntry", SqlCon))
+                using (SqlCommand SqlCmd = new SqlCommand("Insert_JournalVoucherEntry", SqlCon))
                 {
-                    danSQLC.CommandType = CommandType.StoredProcedure;
+                    SqlCmd.CommandType = CommandType.StoredProcedure;
 
-                    danSQLC.Parameters.AddWithValue("@JournalVoucherXML", Ds.GetXml());
-                    danSQLC.Parameters.AddWithValue("@createuser", Session["userid"].ToString());
-                    danSQLC.Parameters.AddWithValue("@finyear", Session["LastFinYear"].ToString());
-                    danSQLC.Parameters.AddWithValue("@compID", CompanyID);
-                    danSQLC.Parameters.AddWithValue("@JournalVoucherDetail_TransactionDate", Convert.ToDateTime(tDate.Value));
-                    danSQLC.Parameters.AddWithValue("@JournalVoucher_SettlementNumber", SqlChars.Null);
-                    danSQLC.Parameters.AddWithValue("@JournalVoucher_SettlementType", SqlChars.Null);
-                    danSQLC.Parameters.AddWithValue("@JournalVoucher_BillNumber", txtBillNo.Text);
-                    danSQLC.Parameters.AddWithValue("@JournalVoucher_Prefix", "YG");
-                    danSQLC.Parameters.AddWithValue("@segmentid", this.ViewState["WhichSegment"].ToString().Trim());
-                    danSQLC.Parameters.AddWithValue("@WhichTypeItemsExist", "NB");
-                    danSQLC.Parameters.AddWithValue("@IBRef", IBRef);
-                    danSQLC.Parameters.AddWithValue("@EntryUserProfile", Session["EntryProfileType"].ToString());
-                    danSQLC.Parameters.AddWithValue("@FormMode", "0");
-                    danSQLC.Parameters.AddWithValue("@OldIBRef", string.Empty);
-                    danSQLC.Parameters.AddWithValue("@OldVoucherNumber", string.Empty);
-                    danSQLC.Parameters.AddWithValue("@OldWhichTypeItem", string.Empty);
-                    danSQLC.Parameters.AddWithValue("@CurrencyID", CurrencyID.Split('~')[0]);
-                    danSQLC.CommandTimeout = 0;
+                    SqlCmd.Parameters.AddWithValue("@JournalVoucherXML", Ds.GetXml());
+                    SqlCmd.Parameters.AddWithValue("@createuser", Session["userid"].ToString());
+                    SqlCmd.Parameters.AddWithValue("@finyear", Session["LastFinYear"].ToString());
+                    SqlCmd.Parameters.AddWithValue("@compID", CompanyID);
+                    SqlCmd.Parameters.AddWithValue("@JournalVoucherDetail_TransactionDate", Convert.ToDateTime(tDate.Value));
+                    SqlCmd.Parameters.AddWithValue("@JournalVoucher_SettlementNumber", SqlChars.Null);
+                    SqlCmd.Parameters.AddWithValue("@JournalVoucher_SettlementType", SqlChars.Null);
+                    SqlCmd.Parameters.AddWithValue("@JournalVoucher_BillNumber", txtBillNo.Text);
+                    SqlCmd.Parameters.AddWithValue("@JournalVoucher_Prefix", "YG");
+                    SqlCmd.Parameters.AddWithValue("@segmentid", this.ViewState["WhichSegment"].ToString().Trim());
+                    SqlCmd.Parameters.AddWithValue("@WhichTypeItemsExist", "NB");
+                    SqlCmd.Parameters.AddWithValue("@IBRef", IBRef);
+                    SqlCmd.Parameters.AddWithValue("@EntryUserProfile", Session["EntryProfileType"].ToString());
+                    SqlCmd.Parameters.AddWithValue("@FormMode", "0");
+                    SqlCmd.Parameters.AddWithValue("@OldIBRef", string.Empty);
+                    SqlCmd.Parameters.AddWithValue("@OldVoucherNumber", string.Empty);
+                    SqlCmd.Parameters.AddWithValue("@OldWhichTypeItem", string.Empty);
+                    SqlCmd.Parameters.AddWithValue("@CurrencyID", CurrencyID.Split('~')[0]);
+                    SqlCmd.CommandTimeout = 0;
 
-                    using (Da = new SqlDataAdapter(danSQLC))
+                    using (Da = new SqlDataAdapter(SqlCmd))
                     {
                         Ds2.Clear();
                         Da.Fill(Ds2);
